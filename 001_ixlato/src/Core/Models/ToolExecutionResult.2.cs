@@ -1,0 +1,3 @@
+namespace _ixlato.Core.Models
+{
+}
