@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using _ixlato.UI.Helpers;
 
 namespace _ixlato.Core.Abstract
 {

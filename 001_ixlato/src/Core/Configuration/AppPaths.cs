@@ -44,6 +44,11 @@ namespace _ixlato.Core.Configuration
         public static string AppConfigFile => Path.Combine(DataDirectory, "AppConfig.xml");
         
         /// <summary>
+        /// 日志文件
+        /// </summary>
+        public static string LogFile => Path.Combine(DataDirectory, "ixlato.log");
+        
+        /// <summary>
         /// 工具目录
         /// </summary>
         public static string ToolsDirectory => Path.Combine(BaseDirectory, "tool");

@@ -1,5 +1,4 @@
 using _ixlato.Core.Interfaces;
-using _ixlato.Core.Services;
 
 namespace _ixlato.Core.Managers
 {

@@ -85,9 +85,9 @@ namespace _ixlato.Core.Models
             string message,
             string serverHost,
             DateTime localTimeBefore,
-            DateTime? networkTimeUtc,
-            TimeSpan? offset,
-            TimeSpan? roundtripTime,
+            DateTime? networkTimeUtc = null,
+            TimeSpan? offset = null,
+            TimeSpan? roundtripTime = null,
             Exception exception = null)
         {
             return new TimeSyncResult

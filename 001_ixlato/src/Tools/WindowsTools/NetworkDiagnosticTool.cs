@@ -2,7 +2,6 @@ using System;
 using _ixlato.Core.Abstract;
 using _ixlato.Core.Interfaces;
 using _ixlato.Core.Models;
-using _ixlato.Core.Common;
 using _ixlato.Utils;
 
 namespace _ixlato.Tools.WindowsTools

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using _ixlato.Core.Abstract;
 using _ixlato.Core.Interfaces;
 using _ixlato.Core.Models;
-using _ixlato.Core.Common;
 using _ixlato.Utils;
 using _ixlato.UI.Forms;
 

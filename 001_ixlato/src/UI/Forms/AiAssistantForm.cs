@@ -121,7 +121,7 @@ namespace _ixlato.UI.Forms
             var config = AiAssistantManager.GetConfig();
             // Only enabled models of exactly these two types get a card; models of any other type
             // are skipped.
-            var chatModels = config.ModelConfigs.Where(m => m.ModelType == AiModelType.TextChat && m.IsEnabled).ToList();
+            var chatModels = config.ModelConfigs.Where(m => m.ModelType == AiModelType.Chat && m.IsEnabled).ToList();
             var imageModels = config.ModelConfigs.Where(m => m.ModelType == AiModelType.Image && m.IsEnabled).ToList();
 
             // 为每个模型创建聊天入口

@@ -2,7 +2,6 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Windows.Forms;
 using _ixlato.Core.Managers;
-using _ixlato.Core.Services;
 
 namespace _ixlato.UI.Forms
 {

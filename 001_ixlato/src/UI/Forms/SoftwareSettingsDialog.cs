@@ -11,7 +11,6 @@ using _ixlato.Core.Configuration;
 using _ixlato.Core.Interfaces;
 using _ixlato.Core.Managers;
 using _ixlato.Core.Models;
-using _ixlato.Core.Utils;
 
 namespace _ixlato.UI.Forms
 {

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Management;
 using System.Text;
-using ixlato.Core.Managers;
+using _ixlato.Core.Managers;
 
-namespace ixlato.Utils
+namespace _ixlato.Utils
 {
     /// <summary>
     /// 硬件信息帮助类

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-namespace ixlato.Utils
+namespace _ixlato.Utils
 {
     /// <summary>
     /// 快捷键显示工具类

@@ -2,9 +2,9 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
-using ixlato.Core.Configuration;
+using _ixlato.Core.Configuration;
 
-namespace ixlato.Utils
+namespace _ixlato.Utils
 {
     /// <summary>
     /// 图标工具类

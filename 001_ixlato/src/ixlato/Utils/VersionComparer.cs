@@ -1,6 +1,6 @@
 using System;
 
-namespace ixlato.Utils
+namespace _ixlato.Utils
 {
     /// <summary>
     /// 版本号比较工具类

@@ -1,7 +1,7 @@
 using System;
 using System.Reflection;
 
-namespace ixlato.Utils
+namespace _ixlato.Utils
 {
     /// <summary>
     /// 版本号帮助类 - 统一管理应用程序版本号和版本信息

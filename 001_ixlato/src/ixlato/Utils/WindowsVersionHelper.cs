@@ -1,7 +1,7 @@
 using System;
-using ixlato.Core.Managers;
+using _ixlato.Core.Managers;
 
-namespace ixlato.Utils
+namespace _ixlato.Utils
 {
     /// <summary>
     /// Windows版本检查帮助类
@@ -93,7 +93,7 @@ namespace ixlato.Utils
         /// <summary>
         /// 根据版本号获取版本名称
         /// </summary>
-        private static string GetVersionName(Version version)
+        internal static string GetVersionName(Version version)
         {
             // The build test has to come before the plain major-10 test, or Windows 11 builds
             // would be named Windows 10. A minimum built as new Version(10, 0) has build -1 and is

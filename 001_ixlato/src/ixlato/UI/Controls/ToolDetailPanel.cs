@@ -2,14 +2,14 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using ixlato.Core.Configuration;
-using ixlato.Core.Interfaces;
-using ixlato.Core.Managers;
-using ixlato.Core.Models;
-using ixlato.Tools.UtilityTools;
-using ixlato.Utils;
+using _ixlato.Core.Configuration;
+using _ixlato.Core.Interfaces;
+using _ixlato.Core.Managers;
+using _ixlato.Core.Models;
+using _ixlato.Tools.UtilityTools;
+using _ixlato.Utils;
 
-namespace ixlato.UI.Controls
+namespace _ixlato.UI.Controls
 {
     /// <summary>
     /// 工具详情面板

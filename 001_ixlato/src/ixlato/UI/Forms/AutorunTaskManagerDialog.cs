@@ -2,11 +2,11 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using ixlato.Core.Managers;
-using ixlato.Core.Models;
-using ixlato.Core.Interfaces;
+using _ixlato.Core.Managers;
+using _ixlato.Core.Models;
+using _ixlato.Core.Interfaces;
 
-namespace ixlato.UI.Forms
+namespace _ixlato.UI.Forms
 {
     // 自动任务管理对话框
     public class AutorunTaskManagerDialog : Form

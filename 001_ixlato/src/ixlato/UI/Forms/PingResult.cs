@@ -1,7 +1,6 @@
 using System;
-using ixlato.Core.Utils;
 
-namespace ixlato.UI.Forms
+namespace _ixlato.UI.Forms
 {
     // Ping检测结果类
     public class PingResult

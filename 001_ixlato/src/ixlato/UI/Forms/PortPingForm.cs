@@ -2,13 +2,13 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Net.NetworkInformation;
-using ixlato.Core.Abstract;
+using _ixlato.Core.Abstract;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
-namespace ixlato.UI.Forms
+namespace _ixlato.UI.Forms
 {
     /// <summary>
     /// IP端口Ping工具

@@ -1,3 +1,0 @@
-namespace _ixlato.Core.Models
-{
-}
