@@ -5,13 +5,26 @@
 #       替身服务器（127.0.0.1:$STUB_PORT），命令记录文件 $WINSTUB_LOG。
 STUBS_DIR="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 export IXLATO_STATE="${IXLATO_STATE:-$(mktemp -d /tmp/ixlato-state.XXXXXX)}"
+mkdir -p "$IXLATO_STATE"
 export STUB_PORT="${STUB_PORT:-8765}"
 export WINSTUB_LOG="$IXLATO_STATE/commands.log"
 export MONO_IOMAP=all
 
 # 小程序（第三方软件包和更新文件的内容）
-STUB_BUILD="$STUBS_DIR/../build/stubs"
+STUB_BUILD="$(dirname "$STUBS_DIR")/build/stubs"
+mkdir -p "$STUB_BUILD"
 [ -f "$STUB_BUILD/TinyTool.exe" ] || dotnet build -nologo -v q "$STUBS_DIR/TinyTool" -o "$STUB_BUILD" >/dev/null
+
+# user32/kernel32 的替身（libuser32.so 经 LD_LIBRARY_PATH 找到，kernel32 的函数经 MONO_CONFIG 的 dllentry）
+for lib in user32 kernel32; do
+    [ "$STUB_BUILD/lib$lib.so" -nt "$STUBS_DIR/native/$lib.c" ] ||
+        gcc -shared -fPIC -O2 -o "$STUB_BUILD/lib$lib.so" "$STUBS_DIR/native/$lib.c" -lX11 -lXtst -lXss -lpthread
+done
+export LD_LIBRARY_PATH="$STUB_BUILD${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
+entry='<dllentry dll="'"$STUB_BUILD"'/libkernel32.so" name="NAME" target="NAME"/>'
+sed "s|<dllmap dll=\"i:kernel32.dll\">|&${entry//NAME/SetSystemTime}${entry//NAME/GetModuleHandle}|" \
+    /etc/mono/config > "$IXLATO_STATE/mono-config"
+export MONO_CONFIG="$IXLATO_STATE/mono-config"
 
 # Windows 程序
 mkdir -p "$IXLATO_STATE/winbin"

@@ -108,6 +108,7 @@ namespace _ixlato.Core.Managers
             
             _items.Add(item);
             item.LastModifiedTime = DateTime.Now;
+            SyncGroupMembership(item);
             SaveData();
             
             // 如果是第一个启用的项，启用快捷复制功能
@@ -152,6 +153,7 @@ namespace _ixlato.Core.Managers
             existingItem.GroupId = item.GroupId;
             existingItem.IsEnabled = item.IsEnabled;
             existingItem.LastModifiedTime = DateTime.Now;
+            SyncGroupMembership(existingItem);
             
             SaveData();
             return true;
@@ -211,6 +213,20 @@ namespace _ixlato.Core.Managers
             }
             
             return true;
+        }
+        
+        /// <summary>
+        /// 使分组的ItemIds与项的GroupId保持一致
+        /// </summary>
+        private void SyncGroupMembership(QuickCopyItem item)
+        {
+            foreach (var group in _groups)
+            {
+                if (group.Id == item.GroupId && !group.ItemIds.Contains(item.Id))
+                    group.ItemIds.Add(item.Id);
+                else if (group.Id != item.GroupId)
+                    group.ItemIds.Remove(item.Id);
+            }
         }
         
         #endregion

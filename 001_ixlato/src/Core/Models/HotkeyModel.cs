@@ -121,6 +121,15 @@ namespace _ixlato.Core.Models
         /// </summary>
         [System.Xml.Serialization.XmlIgnore]
         public bool IsTextBinding => BindingType == 1;
+
+        /// <summary>
+        /// 绑定类型常量
+        /// </summary>
+        public static class BindingTypes
+        {
+            public const int KeyMapping = 0;
+            public const int TextBinding = 1;
+        }
     }
 
     /// <summary>

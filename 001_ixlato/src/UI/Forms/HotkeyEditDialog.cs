@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using _ixlato.Core.Configuration;
 using _ixlato.Core.Managers;
@@ -310,8 +311,7 @@ namespace _ixlato.UI.Forms
             {
                 Text = "确定",
                 Location = new Point(300, 340),
-                Size = new Size(80, 30),
-                DialogResult = DialogResult.OK
+                Size = new Size(80, 30)
             };
 
             _cancelButton = new Button
@@ -598,9 +598,10 @@ namespace _ixlato.UI.Forms
                         _manualTargetRadioButton.Checked = false;
                         // This assignment raises SelectedIndexChanged, which copies the preset's
                         // key code and modifiers into the target fields and puts the preset text
-                        // in the status label. FindPresetHotkey must return an object that is in
-                        // Items for the selection to take effect.
-                        _presetTargetComboBox.SelectedItem = presetItem;
+                        // in the status label. FindPresetHotkey returns a new object, so the equal
+                        // entry of Items is selected.
+                        _presetTargetComboBox.SelectedItem = _presetTargetComboBox.Items.Cast<PresetHotkeys.PresetHotkeyItem>()
+                            .FirstOrDefault(p => p.KeyCode == presetItem.KeyCode && p.Modifiers == presetItem.Modifiers);
                         _presetTargetComboBox.Visible = true;
                         _textContentLabel.Visible = false;
                         _textContentTextBox.Visible = false;

@@ -190,8 +190,7 @@ namespace _ixlato.UI.Forms {
             _okButton = new Button() {
                 Text = "确定",
                 Location = new System.Drawing.Point(300, y),
-                Size = new System.Drawing.Size(80, 30),
-                DialogResult = System.Windows.Forms.DialogResult.OK
+                Size = new System.Drawing.Size(80, 30)
             };
 
             _cancelButton = new Button() {
@@ -474,8 +473,7 @@ namespace _ixlato.UI.Forms {
         /// 确定按钮点击事件
         /// </summary>
         private void OnOkButtonClick(object sender, EventArgs e) {
-            // If validation fails, DialogResult is left unset, so the dialog stays open even
-            // though the OK button carries DialogResult.OK.
+            // If validation fails, DialogResult is left unset, so the dialog stays open.
             if (ValidateInput()) {
                 CreateQuickCopyItem();
                 // This is set only after QuickCopyItem has been filled in, so a caller that sees
@@ -592,9 +590,8 @@ namespace _ixlato.UI.Forms {
             }
 
             item.Name = _nameTextBox.Text.Trim();
-            // Content and ContentType are reset every time this runs, including when an existing
-            // item is edited.
-            item.Content = ""; // 默认空内容
+            // A new item starts empty; an edited item keeps the content captured by its copy key.
+            if (_originalItem == null) item.Content = ""; // 默认空内容
             item.ContentType = "Text";
             item.CopyKeyCode = _capturedCopyKeyCode;
             item.CopyModifiers = _capturedCopyModifiers;

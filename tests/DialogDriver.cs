@@ -1,0 +1,57 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace ixlato.Tests
+{
+    /// <summary>
+    /// 在界面线程上以模态方式打开对话框，点按钮，关闭弹出的消息框。
+    /// </summary>
+    class DialogDriver<T> where T : Form
+    {
+        public T Dialog { get; }
+        public DialogResult? Result { get; private set; }
+
+        public DialogDriver(Func<T> create)
+        {
+            Dialog = UiThread.Run(create);
+            UiThread.Post(() => Result = Dialog.ShowDialog());
+            StubEnvironment.WaitFor(() => UiThread.Run(() => Dialog.Visible), 5000);
+        }
+
+        /// <summary>私有字段（控件）</summary>
+        public TControl Field<TControl>(string name) =>
+            (TControl)typeof(T).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Dialog);
+
+        /// <summary>点击按钮（不等待它弹出的消息框）</summary>
+        public void Click(string buttonField)
+        {
+            var button = Field<Button>(buttonField);
+            UiThread.Post(button.PerformClick);
+        }
+
+        /// <summary>等到标题为 title 的窗口出现并关闭它；返回它是否出现</summary>
+        public static bool CloseWindow(string title)
+        {
+            bool found = StubEnvironment.WaitFor(() => UiThread.Run(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == title)), 5000);
+            if (found)
+                UiThread.Run(() => Application.OpenForms.Cast<Form>().First(f => f.Text == title).Close());
+            return found;
+        }
+
+        /// <summary>等待对话框关闭，返回结果</summary>
+        public DialogResult? WaitClosed()
+        {
+            StubEnvironment.WaitFor(() => Result != null, 5000);
+            return Result;
+        }
+
+        /// <summary>关闭仍打开的对话框</summary>
+        public void Close()
+        {
+            UiThread.Run(() => { if (Dialog.Visible) Dialog.Close(); });
+            WaitClosed();
+        }
+    }
+}

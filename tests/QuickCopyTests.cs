@@ -1,0 +1,118 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows.Forms;
+using _ixlato.Core.Managers;
+using _ixlato.Core.Models;
+using _ixlato.UI.Forms;
+using Xunit;
+
+namespace ixlato.Tests
+{
+    public class QuickCopyTests
+    {
+        /// <summary>另一个界面线程中的文本框（代表别的程序），获得 X 输入焦点</summary>
+        private sealed class Receiver : IDisposable
+        {
+            private TextBox _box;
+
+            public Receiver()
+            {
+                var thread = new Thread(() =>
+                {
+                    var form = new Form { Text = "receiver" };
+                    form.Controls.Add(new TextBox { Dock = DockStyle.Fill, Multiline = true });
+                    form.Load += (s, e) => _box = (TextBox)form.Controls[0];
+                    Application.Run(form);
+                }) { IsBackground = true };
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                Assert.True(StubEnvironment.WaitFor(() => _box != null, 5000));
+                Thread.Sleep(300);
+                using (var p = Process.Start("xdotool", "search --name receiver windowfocus")) p.WaitForExit();
+            }
+
+            public string Text => (string)_box.Invoke(new Func<string>(() => _box.Text));
+
+            public void Dispose() => _box.Invoke(new Action(() => _box.FindForm().Close()));
+        }
+
+        [Fact]
+        public void CopyKeyStoresTheClipboardAndPasteKeyPastesIt()
+        {
+            var item = new QuickCopyItem { Name = "片段", CopyKeyCode = 0x31, CopyModifiers = 3, PasteKeyCode = 0x32, PasteModifiers = 3 };
+            UiThread.Run(() => Assert.True(QuickCopyManager.Instance.AddItem(item)));
+            try
+            {
+                UiThread.Run(() => Clipboard.SetText("选中的文字"));
+                HotkeyTests.PressKeys("ctrl+alt+1");
+                Assert.True(StubEnvironment.WaitFor(() => QuickCopyManager.Instance.GetItem(item.Id).Content == "选中的文字", 5000));
+
+                using (var receiver = new Receiver())
+                {
+                    UiThread.Run(() => Clipboard.SetText("原来的剪贴板"));
+                    HotkeyTests.PressKeys("ctrl+alt+2");
+                    Assert.True(StubEnvironment.WaitFor(() => receiver.Text == "选中的文字", 5000));
+                }
+                Assert.Equal("原来的剪贴板", UiThread.Run(() => Clipboard.GetText()));
+            }
+            finally
+            {
+                UiThread.Run(() => QuickCopyManager.Instance.DeleteItem(item.Id));
+            }
+        }
+
+        [Fact]
+        public void GroupKeyPastesTheItemsPutInTheGroupJoined()
+        {
+            var group = new QuickCopyGroup { Name = "组", PasteKeyCode = 0x33, PasteModifiers = 3 };
+            var first = new QuickCopyItem { Name = "一", Content = "first", GroupId = group.Id };
+            var second = new QuickCopyItem { Name = "二", Content = "second", GroupId = group.Id };
+            UiThread.Run(() =>
+            {
+                Assert.True(QuickCopyManager.Instance.AddGroup(group));
+                Assert.True(QuickCopyManager.Instance.AddItem(first));
+                Assert.True(QuickCopyManager.Instance.AddItem(second));
+            });
+            try
+            {
+                Assert.Equal(new[] { first.Id, second.Id }, QuickCopyManager.Instance.GetGroup(group.Id).ItemIds);
+                using (var receiver = new Receiver())
+                {
+                    HotkeyTests.PressKeys("ctrl+alt+3");
+                    Assert.True(StubEnvironment.WaitFor(() => receiver.Text == "first" + Environment.NewLine + "second", 5000));
+                }
+            }
+            finally
+            {
+                UiThread.Run(() => QuickCopyManager.Instance.DeleteGroup(group.Id));
+            }
+        }
+
+        [Fact]
+        public void ItemDialogStaysOpenOnInvalidInputAndKeepsCapturedContent()
+        {
+            var manager = QuickCopyManager.Instance;
+            var driver = new DialogDriver<QuickCopyItemEditDialog>(() => new QuickCopyItemEditDialog(null, manager));
+            driver.Click("_okButton");
+            Assert.True(DialogDriver<QuickCopyItemEditDialog>.CloseWindow("验证失败"));
+            Assert.True(UiThread.Run(() => driver.Dialog.Visible));
+            driver.Close();
+
+            var item = new QuickCopyItem { Name = "已捕获", Content = "捕获的内容" };
+            UiThread.Run(() => Assert.True(manager.AddItem(item)));
+            try
+            {
+                var edit = new DialogDriver<QuickCopyItemEditDialog>(() => new QuickCopyItemEditDialog(item, manager));
+                edit.Click("_okButton");
+                Assert.Equal(DialogResult.OK, edit.WaitClosed());
+                UiThread.Run(() => Assert.True(manager.UpdateItem(edit.Dialog.QuickCopyItem)));
+                Assert.Equal("捕获的内容", manager.GetItem(item.Id).Content);
+            }
+            finally
+            {
+                UiThread.Run(() => manager.DeleteItem(item.Id));
+            }
+        }
+    }
+}
