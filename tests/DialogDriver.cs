@@ -35,6 +35,7 @@ namespace ixlato.Tests
         public static bool CloseWindow(string title)
         {
             bool found = StubEnvironment.WaitFor(() => UiThread.Run(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == title)), 5000);
+            if (!found) Console.WriteLine("OPEN: " + string.Join("|", UiThread.Run(() => Application.OpenForms.Cast<Form>().Select(f => f.Text).ToArray())));
             if (found)
                 UiThread.Run(() => Application.OpenForms.Cast<Form>().First(f => f.Text == title).Close());
             return found;

@@ -98,6 +98,16 @@ static void log_line(const char *text)
     if (f) { fprintf(f, "%s\n", text); fclose(f); }
 }
 
+struct hook_call { HOOKPROC *hooks; int count, press; KBDLLHOOKSTRUCT info; };
+
+static void *call_hooks(void *arg)
+{
+    struct hook_call *call = arg;
+    for (int i = call->count - 1; i >= 0; i--)
+        call->hooks[i](0, call->press ? WM_KEYDOWN : WM_KEYUP, &call->info);
+    return NULL;
+}
+
 static void on_record(XPointer display, XRecordInterceptData *data)
 {
     if (data->category == XRecordFromServer && data->data_len > 0) {
@@ -117,10 +127,15 @@ static void on_record(XPointer display, XRecordInterceptData *data)
             count = hook_count;
             memcpy(current, hooks, sizeof hooks);
             pthread_mutex_unlock(&lock);
-            /* 修饰键状态在调用钩子之后才更新，和 Windows 一样 */
-            for (int i = count - 1; vk && i >= 0; i--)
-                current[i](0, press ? WM_KEYDOWN : WM_KEYUP, &info);
-            if (vk) key_down[vk & 0xff] = press;
+            /* 钩子在一个短暂的线程中调用：它进入托管代码后随线程结束而脱离 Mono，
+               所以本线程（一直阻塞在 XRecord 中）不会阻止程序退出。
+               修饰键状态在调用钩子之后才更新，和 Windows 一样。 */
+            if (vk) {
+                struct hook_call call = { current, count, press, info };
+                pthread_t thread;
+                if (pthread_create(&thread, NULL, call_hooks, &call) == 0) pthread_join(thread, NULL);
+                key_down[vk & 0xff] = press;
+            }
         }
     }
     XRecordFreeData(data);

@@ -537,8 +537,7 @@ namespace _ixlato.UI.Forms
             {
                 Location = new Point(245, 330),
                 Size = new Size(75, 25),
-                Text = "确定",
-                DialogResult = DialogResult.OK
+                Text = "确定"
             };
 
             _cancelButton = new Button
@@ -722,9 +721,7 @@ namespace _ixlato.UI.Forms
                     return;
                 }
 
-                // The OK button's DialogResult would close the form even on validation failure;
-                // the early returns above keep it open only because this handler runs first and
-                // the result is set explicitly here.
+                // The result is set only here, so every early return above keeps the dialog open.
                 DialogResult = DialogResult.OK;
                 Close();
             }
