@@ -42,6 +42,6 @@ cp -rn "$STUBS_DIR/registry/CurrentUser" "$HOME/.mono/registry/"
 
 # 替身服务器
 export STUB_UPDATE_FILE="${STUB_UPDATE_FILE:-$STUB_BUILD/TinyTool.exe}"
-python3 "$STUBS_DIR/server.py" --port "$STUB_PORT" --update-file "$STUB_UPDATE_FILE" > "$IXLATO_STATE/server.log" 2>&1 &
+python3 "$STUBS_DIR/server.py" --port "$STUB_PORT" --tiny "$STUB_BUILD/TinyTool.exe" --update-file "$STUB_UPDATE_FILE" > "$IXLATO_STATE/server.log" 2>&1 &
 STUB_SERVER_PID=$!
 for i in $(seq 50); do grep -q "stub server" "$IXLATO_STATE/server.log" 2>/dev/null && break; sleep 0.1; done

@@ -20,5 +20,6 @@ fi
 # 程序的远程地址指向替身服务器（只改 Data/AppConfig.xml）
 mkdir -p "$APP/Data"
 python3 "$ROOT/stubs/config.py" "$APP/Data/AppConfig.xml" \
-    "ThirdPartyTools/CloudSourceUrl=http://127.0.0.1:$STUB_PORT/catalog/fenlei.txt"
+    "ThirdPartyTools/CloudSourceUrl=http://127.0.0.1:$STUB_PORT/catalog/fenlei.txt" \
+    "AppSettings/UpdateCheckUrl=http://127.0.0.1:$STUB_PORT/update/update.json"
 mono "$APP/ixlato.exe"

@@ -32,12 +32,14 @@ namespace ixlato.Tests
         }
 
         /// <summary>等到标题为 title 的窗口出现并关闭它；返回它是否出现</summary>
-        public static bool CloseWindow(string title)
+        public static bool CloseWindow(string title) => AnswerWindow(title, DialogResult.Cancel);
+
+        /// <summary>等到标题为 title 的窗口（消息框）出现并以 answer 关闭它；返回它是否出现</summary>
+        public static bool AnswerWindow(string title, DialogResult answer)
         {
-            bool found = StubEnvironment.WaitFor(() => UiThread.Run(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == title)), 5000);
-            if (!found) Console.WriteLine("OPEN: " + string.Join("|", UiThread.Run(() => Application.OpenForms.Cast<Form>().Select(f => f.Text).ToArray())));
+            bool found = StubEnvironment.WaitFor(() => UiThread.Run(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == title)), 10000);
             if (found)
-                UiThread.Run(() => Application.OpenForms.Cast<Form>().First(f => f.Text == title).Close());
+                UiThread.Run(() => Application.OpenForms.Cast<Form>().First(f => f.Text == title).DialogResult = answer);
             return found;
         }
 

@@ -85,6 +85,8 @@ namespace _ixlato.Core.Configuration
             AddSetting(appSettings, "AutoRefreshTools", "false");
             AddSetting(appSettings, "ConfirmBeforeExecute", "false");
             AddSetting(appSettings, "LogCleanupSizeMB", "1");
+            AddSetting(appSettings, "CheckUpdateOnStartup", "true");
+            AddSetting(appSettings, "UpdateCheckUrl", "");
             
             // UI设置
             XmlElement uiSettings = _configDocument.CreateElement("UISettings");
@@ -113,7 +115,6 @@ namespace _ixlato.Core.Configuration
             AddSetting(thirdPartyToolsSettings, "Mode", "Cloud");
             AddSetting(thirdPartyToolsSettings, "CloudSourceUrl", "https://www.toolnav.example/cloud/yuan/fenlei.txt");
             AddSetting(thirdPartyToolsSettings, "EnableVersionCache", "true");
-            AddSetting(thirdPartyToolsSettings, "CheckUpdateOnStartup", "true");
             AddSetting(thirdPartyToolsSettings, "DontRemindUpdate", "false");
 
             // 时间校准设置

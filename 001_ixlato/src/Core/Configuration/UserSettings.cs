@@ -97,9 +97,6 @@ namespace _ixlato.Core.Configuration
         
         public static bool CheckUpdateOnStartup
         {
-            // This reads CheckUpdateOnStartup from AppSettings, while the default file writes that
-            // key under ThirdPartyTools, so on a fresh file this getter returns its own default of
-            // true.
             get => _config.GetBool("AppSettings", "CheckUpdateOnStartup", true);
             set => _config.SetBool("AppSettings", "CheckUpdateOnStartup", value);
         }

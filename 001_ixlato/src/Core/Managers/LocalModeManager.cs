@@ -436,14 +436,23 @@ namespace _ixlato.Core.Managers
                     return false;
                 }
 
-                // 下载分类列表JSON
-                var categoriesJson = await RemoteConfigLoader.DownloadStringAsync(categoriesUrl);
-                // 加密后保存
-                ConfigEncryption.EncryptFile(LocalCategoriesFilePath, categoriesJson);
-                progress?.Report($"已更新分类列表，共 {categories.Count} 个分类");
-
                 // 下载有更新的分类的软件列表
                 var categoriesToSync = updateInfo.UpdatedCategories.Concat(updateInfo.NewCategories).Where(id => !updateInfo.RemovedCategories.Contains(id)).ToList();
+
+                // 只有选中的分类取云端版本；未选中的分类保持本地的旧版本（未选中的新分类不加入），下次检查仍会提示
+                var localCategories = LoadCategoriesFromLocal();
+                var savedCategories = categories
+                    .Select(c => categoriesToSync.Contains(c.Id) ? c : localCategories.FirstOrDefault(l => l.Id == c.Id))
+                    .Where(c => c != null)
+                    .Concat(localCategories.Where(l => !categories.Any(c => c.Id == l.Id) && !updateInfo.RemovedCategories.Contains(l.Id)))
+                    .ToList();
+                using (var stream = new MemoryStream())
+                {
+                    new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(List<ThirdPartyCategory>)).WriteObject(stream, savedCategories);
+                    // 加密后保存
+                    ConfigEncryption.EncryptFile(LocalCategoriesFilePath, System.Text.Encoding.UTF8.GetString(stream.ToArray()));
+                }
+                progress?.Report($"已更新分类列表，共 {categories.Count} 个分类");
                 
                 int totalToSync = categoriesToSync.Count;
                 int synced = 0;

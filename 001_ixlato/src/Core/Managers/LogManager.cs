@@ -50,11 +50,7 @@ namespace _ixlato.Core.Managers
         public static string GetLogFileSizeFormatted()
         {
             long size = File.Exists(AppPaths.LogFile) ? new FileInfo(AppPaths.LogFile).Length : 0;
-            if (size < 1024)
-                return $"{size} B";
-            if (size < 1024 * 1024)
-                return $"{size / 1024.0:F2} KB";
-            return $"{size / (1024.0 * 1024.0):F2} MB";
+            return UpdateManager.Instance.FormatFileSize(size);
         }
 
         /// <summary>

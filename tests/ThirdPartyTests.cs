@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using _ixlato.Core.Configuration;
+using _ixlato.Core.Managers;
+using _ixlato.Core.Models;
+using _ixlato.Tools.UtilityTools;
+using Xunit;
+
+namespace ixlato.Tests
+{
+    public class ThirdPartyTests
+    {
+        private static readonly string CatalogUrl = StubEnvironment.ServerUrl + "/catalog/fenlei.txt";
+
+        public ThirdPartyTests()
+        {
+            AppConfig.Instance.SetString("ThirdPartyTools", "Mode", "Cloud");
+            AppConfig.Instance.SetString("ThirdPartyTools", "CloudSourceUrl", CatalogUrl);
+        }
+
+        private static ThirdPartySoftware CloudSoftware(string list, string id) =>
+            RemoteConfigLoader.LoadSoftwareListAsync($"{StubEnvironment.ServerUrl}/catalog/{list}.json").Result.Single(s => s.Id == id);
+
+        [Fact]
+        public void ExecutingAnUninstalledToolInstallsStartsAndUninstallRemovesIt()
+        {
+            var tool = new ThirdPartyTool(CloudSoftware("network", "tiny-net"));
+            string folder = Path.Combine(AppPaths.ToolsDirectory, "tiny-net");
+            ToolExecutionResult result = null;
+            UiThread.Post(() => result = tool.Execute());
+            Assert.True(DialogDriver<Form>.AnswerWindow("第三方软件", DialogResult.Yes));
+            Assert.True(DialogDriver<Form>.AnswerWindow("安装中", DialogResult.OK));
+            Assert.True(StubEnvironment.WaitFor(() => result != null));
+
+            Assert.True(result.Success, result.Message);
+            Assert.True(File.Exists(Path.Combine(folder, "bin", "TinyNet.exe")));
+            Assert.Contains("tiny-net", File.ReadAllText(Path.Combine(AppPaths.DataDirectory, "installed_software.json")));
+            Assert.True(StubEnvironment.WaitFor(() => StubEnvironment.Commands().Any(c => c.StartsWith("started " + Path.Combine(folder, "bin", "TinyNet.exe")))));
+
+            Assert.True(ThirdPartyToolManager.Instance.UninstallSoftware("tiny-net"));
+            Assert.False(Directory.Exists(folder));
+            Assert.DoesNotContain("tiny-net", File.ReadAllText(Path.Combine(AppPaths.DataDirectory, "installed_software.json")));
+        }
+
+        [Fact]
+        public void BadAddressesAndBrokenPackagesFailWithoutLeavingAnInstall()
+        {
+            Assert.Empty(RemoteConfigLoader.LoadCategoriesAsync(StubEnvironment.ServerUrl + "/catalog/missing.txt").Result);
+            Assert.Empty(RemoteConfigLoader.LoadSoftwareListAsync("http://127.0.0.1:1/none.json").Result);
+
+            var broken = new ThirdPartySoftware { Id = "broken-tool", Name = "损坏", DownloadUrl = StubEnvironment.ServerUrl + "/packages/broken.zip" };
+            Assert.False(ThirdPartyToolManager.Instance.InstallSoftwareAsync(broken).Result);
+            Assert.False(Directory.Exists(Path.Combine(AppPaths.ToolsDirectory, "broken-tool")));
+            Assert.False(ThirdPartyToolManager.Instance.IsInstalled("broken-tool"));
+        }
+
+        [Fact]
+        public void CloudUpdateListsAnOlderInstallAndReinstallsTheNewVersion()
+        {
+            var manager = ThirdPartyToolManager.Instance;
+            Assert.True(manager.InstallSoftwareAsync(CloudSoftware("office", "tiny-editor")).Result);
+            try
+            {
+                manager.GetInstalledSoftware("tiny-editor").Version = "1.0.0";
+                var updates = ThirdPartyToolManager.CheckInstalledSoftwareUpdateAsync().Result;
+                var detail = Assert.Single(updates.UpdateDetails);
+                Assert.Equal(("tiny-editor", "1.0.0", "1.2.0"), (detail.CategoryId, detail.LocalVersion, detail.CloudVersion));
+
+                Assert.True(ThirdPartyToolManager.UpdateInstalledSoftwareAsync(updates.UpdatedCategories).Result);
+                Assert.Equal("1.2.0", manager.GetInstalledSoftware("tiny-editor").Version);
+                Assert.False(ThirdPartyToolManager.CheckInstalledSoftwareUpdateAsync().Result.HasUpdate);
+            }
+            finally
+            {
+                manager.UninstallSoftware("tiny-editor");
+            }
+        }
+
+        [Fact]
+        public void LocalCacheLoadsWithoutTheServerAndSyncsOnlyTickedCategories()
+        {
+            try
+            {
+                Assert.True(LocalModeManager.SyncAllToLocalAsync().Result);
+                Assert.True(ConfigEncryption.IsEncryptedFile(LocalModeManager.LocalCategoriesFilePath));
+
+                AppConfig.Instance.SetString("ThirdPartyTools", "CloudSourceUrl", "http://127.0.0.1:1/fenlei.txt");
+                Assert.Equal(new[] { "office", "network" }, LocalModeManager.LoadCategoriesFromLocal().Select(c => c.Id));
+                Assert.Equal("bin\\TinyNet.exe", LocalModeManager.LoadSoftwareListFromLocal("network").Single().ExecutablePath);
+                AppConfig.Instance.SetString("ThirdPartyTools", "CloudSourceUrl", CatalogUrl);
+
+                // 本地缓存的分类版本变旧后，两个分类都有更新；只同步其中一个
+                string old = ConfigEncryption.DecryptFile(LocalModeManager.LocalCategoriesFilePath)
+                    .Replace("\"1.1.0\"", "\"1.0.0\"").Replace("\"2.0.0\"", "\"1.0.0\"");
+                ConfigEncryption.EncryptFile(LocalModeManager.LocalCategoriesFilePath, old);
+                var updates = LocalModeManager.CheckCloudUpdateAsync().Result;
+                Assert.Equal(new[] { "office", "network" }, updates.UpdatedCategories);
+
+                var ticked = new ConfigUpdateInfo { HasUpdate = true, UpdatedCategories = { "office" } };
+                Assert.True(LocalModeManager.SyncUpdatesAsync(ticked).Result);
+                Assert.Equal(new[] { "network" }, LocalModeManager.CheckCloudUpdateAsync().Result.UpdatedCategories);
+            }
+            finally
+            {
+                foreach (var id in new[] { "tiny-editor", "tiny-net" })
+                    ThirdPartyToolManager.Instance.UninstallSoftware(id);
+                File.Delete(LocalModeManager.LocalCategoriesFilePath);
+            }
+        }
+
+        [Fact]
+        public void ProgramUpdateReportsTheNewerVersionAndHandsOverToTheUpdater()
+        {
+            var updates = UpdateManager.Instance;
+            AppConfig.Instance.SetString("AppSettings", "UpdateCheckUrl", "http://127.0.0.1:1/update.json");
+            Assert.ThrowsAny<Exception>(() => updates.CheckForUpdates());
+
+            AppConfig.Instance.SetString("AppSettings", "UpdateCheckUrl", StubEnvironment.ServerUrl + "/update/update.json");
+            var info = updates.CheckForUpdates();
+            Assert.True(info.HasUpdate);
+            Assert.Equal(new Version(9, 9, 9), info.LatestVersion);
+            Assert.Equal(new Version(1, 0, 0, 0), info.CurrentVersion);
+            Assert.Equal(new FileInfo(Environment.GetEnvironmentVariable("STUB_UPDATE_FILE")).Length, info.FileSize);
+
+            // 用记录参数的小程序代替 Updater.exe，看它收到的三个参数
+            string updater = Path.Combine(AppPaths.BaseDirectory, "Updater.exe");
+            File.Move(updater, updater + ".real");
+            try
+            {
+                File.Copy(Environment.GetEnvironmentVariable("STUB_UPDATE_FILE"), updater);
+                Assert.True(updates.StartUpdater(info.DownloadUrl));
+                string exe = System.Reflection.Assembly.GetEntryAssembly().Location;
+                Assert.True(StubEnvironment.WaitFor(() => StubEnvironment.Commands().Contains($"started {updater} {info.DownloadUrl} {exe} ixlato")));
+            }
+            finally
+            {
+                File.Delete(updater);
+                File.Move(updater + ".real", updater);
+            }
+        }
+    }
+}
