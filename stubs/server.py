@@ -6,9 +6,13 @@
   GET  /packages/broken.zip          不是有效压缩包的数据
   GET  /update/update.json          程序更新信息（版本比程序新），DownloadUrl 指向 /update/<文件名>
   GET  /update/<文件名>              新的主程序（--update-file 指定的文件）
+  POST /ai/chat/completions         对话：回复由请求中的整段对话生成（需要 Bearer 密钥）
+  POST /ai/images/generations       图片：返回 n 个 /ai/images/<尺寸>/<序号>/<提示>.png 地址
+  GET  /ai/images/...               按尺寸和提示画出的 PNG
+  UDP  127.0.0.1:123                SNTP：回答本机的时间
 用法：server.py --port 8765 --tiny TinyTool.exe --update-file X.exe --update-version 9.9.9
 """
-import argparse, glob, io, json, os, zipfile
+import argparse, glob, hashlib, io, json, os, socket, struct, threading, time, urllib.parse, zipfile, zlib
 from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
 
 args = None
@@ -48,6 +52,10 @@ class Handler(BaseHTTPRequestHandler):
 
     def do_GET(self):
         path = self.path.split("?")[0]
+        if path.startswith("/ai/images/"):
+            size, index, prompt = path[len("/ai/images/"):].split("/", 2)
+            width, height = (int(v) for v in size.split("x"))
+            return self.send(draw_png(width, height, urllib.parse.unquote(prompt[:-4]) + index), "image/png")
         if path.startswith("/catalog/") and os.path.isfile(os.path.join(CATALOG, os.path.basename(path))):
             return self.send(self.catalog_file(os.path.basename(path)), "application/json; charset=utf-8")
         if path == "/packages/broken.zip":
@@ -71,6 +79,47 @@ class Handler(BaseHTTPRequestHandler):
         self.send("not found", "text/plain", 404)
 
 
+    def do_POST(self):
+        body = json.loads(self.rfile.read(int(self.headers.get("Content-Length", 0))) or b"{}")
+        if not self.headers.get("Authorization", "").startswith("Bearer "):
+            return self.send(json.dumps({"error": {"message": "缺少 API 密钥"}}), "application/json", 401)
+        if self.path == "/ai/chat/completions":
+            questions = [m["content"] for m in body.get("messages", []) if m.get("role") == "user"]
+            earlier = "；之前问过：" + " / ".join(questions[:-1]) if len(questions) > 1 else ""
+            reply = f"（{body.get('model')}）第 {len(questions)} 个问题是：{questions[-1] if questions else ''}{earlier}"
+            return self.send(json.dumps({"choices": [{"message": {"role": "assistant", "content": reply}}]}, ensure_ascii=False),
+                             "application/json; charset=utf-8")
+        if self.path == "/ai/images/generations":
+            prompt = urllib.parse.quote(body.get("prompt", ""), safe="")
+            urls = [f"{self.base()}/ai/images/{body.get('size', '256x256')}/{i}/{prompt}.png" for i in range(int(body.get("n", 1)))]
+            return self.send(json.dumps({"data": [{"url": u} for u in urls]}), "application/json")
+        self.send("not found", "text/plain", 404)
+
+
+def draw_png(width, height, text):
+    """按文字的散列值画出横条纹的 PNG"""
+    digest = hashlib.sha256(text.encode("utf-8")).digest()
+    colors = [digest[i:i + 3] for i in range(0, 24, 3)]
+    rows = b"".join(b"\0" + colors[(y * 8) // height] * width for y in range(height))
+    def chunk(kind, data):
+        return struct.pack(">I", len(data)) + kind + data + struct.pack(">I", zlib.crc32(kind + data))
+    return (b"\x89PNG\r\n\x1a\n" + chunk(b"IHDR", struct.pack(">IIBBBBB", width, height, 8, 2, 0, 0, 0))
+            + chunk(b"IDAT", zlib.compress(rows)) + chunk(b"IEND", b""))
+
+
+def serve_sntp():
+    """SNTP：把客户端的发送时间放进 originate，接收和发送时间为本机的时间"""
+    sock = socket.socket(socket.AF_INET, socket.SOCK_DGRAM)
+    sock.bind(("127.0.0.1", 123))
+    while True:
+        request, client = sock.recvfrom(512)
+        now = time.time() + 2208988800
+        stamp = struct.pack(">II", int(now), int((now % 1) * 2 ** 32))
+        version = (request[0] >> 3) & 7 if request else 4
+        reply = bytes([(version << 3) | 4, 1, 0, 0xEC]) + bytes(8) + b"LOCL" + stamp + request[40:48].ljust(8, b"\0") + stamp + stamp
+        sock.sendto(reply, client)
+
+
 def main():
     global args
     p = argparse.ArgumentParser()
@@ -79,6 +128,7 @@ def main():
     p.add_argument("--update-file", required=True)
     p.add_argument("--update-version", default="9.9.9")
     args = p.parse_args()
+    threading.Thread(target=serve_sntp, daemon=True).start()
     httpd = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
     print(f"stub server on 127.0.0.1:{args.port}", flush=True)
     httpd.serve_forever()

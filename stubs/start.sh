@@ -21,5 +21,6 @@ fi
 mkdir -p "$APP/Data"
 python3 "$ROOT/stubs/config.py" "$APP/Data/AppConfig.xml" \
     "ThirdPartyTools/CloudSourceUrl=http://127.0.0.1:$STUB_PORT/catalog/fenlei.txt" \
-    "AppSettings/UpdateCheckUrl=http://127.0.0.1:$STUB_PORT/update/update.json"
+    "AppSettings/UpdateCheckUrl=http://127.0.0.1:$STUB_PORT/update/update.json" \
+    "AppSettings/AiApiBaseUrl=http://127.0.0.1:$STUB_PORT/ai"
 mono "$APP/ixlato.exe"

@@ -24,12 +24,17 @@ namespace ixlato.Tests
         public TControl Field<TControl>(string name) =>
             (TControl)typeof(T).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Dialog);
 
-        /// <summary>点击按钮（不等待它弹出的消息框）</summary>
-        public void Click(string buttonField)
+        /// <summary>点击按钮（字段名或按钮文字；不等待它弹出的消息框）</summary>
+        public void Click(string buttonFieldOrText)
         {
-            var button = Field<Button>(buttonField);
+            var field = typeof(T).GetField(buttonFieldOrText, BindingFlags.NonPublic | BindingFlags.Instance);
+            var button = field != null ? (Button)field.GetValue(Dialog) : UiThread.Run(() => FindButton(Dialog, buttonFieldOrText));
             UiThread.Post(button.PerformClick);
         }
+
+        private static Button FindButton(Control parent, string text) =>
+            parent.Controls.OfType<Button>().FirstOrDefault(b => b.Text == text)
+            ?? parent.Controls.Cast<Control>().Select(c => FindButton(c, text)).FirstOrDefault(b => b != null);
 
         /// <summary>等到标题为 title 的窗口出现并关闭它；返回它是否出现</summary>
         public static bool CloseWindow(string title) => AnswerWindow(title, DialogResult.Cancel);

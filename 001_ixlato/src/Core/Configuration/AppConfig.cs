@@ -87,6 +87,7 @@ namespace _ixlato.Core.Configuration
             AddSetting(appSettings, "LogCleanupSizeMB", "1");
             AddSetting(appSettings, "CheckUpdateOnStartup", "true");
             AddSetting(appSettings, "UpdateCheckUrl", "");
+            AddSetting(appSettings, "AiApiBaseUrl", "");
             
             // UI设置
             XmlElement uiSettings = _configDocument.CreateElement("UISettings");

@@ -59,7 +59,9 @@ namespace _ixlato.Core.Managers
             {
                 DisplayName = "Grok 4.1",
                 ModelType = AiModelType.Chat,
-                ApiBaseUrl = Decrypt(Encrypt(encryptedBaseUrl)),
+                // AppSettings/AiApiBaseUrl不为空时使用它（例如指向本机的接口）
+                ApiBaseUrl = Configuration.AppConfig.Instance.GetString("AppSettings", "AiApiBaseUrl", "") is string baseUrl && baseUrl.Length > 0
+                    ? baseUrl : Decrypt(Encrypt(encryptedBaseUrl)),
                 ApiKey = Decrypt(Encrypt(encryptedKey)),
                 ModelName = Decrypt(Encrypt(encryptedModel)),
                 MaxTokens = 2048,

@@ -58,7 +58,7 @@ namespace _ixlato.Tools.WindowsTools
             catch (Exception ex)
             {
                 MessageBox.Show($"打开IP端口Ping工具时发生错误：{ex.Message}", "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return ToolExecutionResult.CreateSuccess("已打开IP端口Ping工具");
+                return ToolExecutionResult.CreateFailure($"打开IP端口Ping工具失败：{ex.Message}", ex);
             }
         }
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using _ixlato.Core.Interfaces;
 using _ixlato.Core.Abstract;
+using _ixlato.Core.Configuration;
 using _ixlato.Core.Models;
 using _ixlato.Utils;
 
@@ -747,7 +748,13 @@ namespace _ixlato.UI.Forms
         {
             // Seeds _currentOptions before any generation. UpdateOptionsFromUI writes into this
             // object and never replaces it, so it must not be null when Generate is clicked.
-            _currentOptions = PasswordGenerator.ApplyTemplate(PasswordTemplate.Strong, 12);
+            var config = AppConfig.Instance;
+            _currentOptions = PasswordGenerator.ApplyTemplate(PasswordTemplate.Strong, config.GetInt("PasswordGenerator", "DefaultLength", 12));
+            _currentOptions.IncludeUppercase = _defaultUppercaseCheckBox.Checked = config.GetBool("PasswordGenerator", "IncludeUppercase", true);
+            _currentOptions.IncludeLowercase = _defaultLowercaseCheckBox.Checked = config.GetBool("PasswordGenerator", "IncludeLowercase", true);
+            _currentOptions.IncludeNumbers = _defaultNumbersCheckBox.Checked = config.GetBool("PasswordGenerator", "IncludeNumbers", true);
+            _currentOptions.IncludeSpecialChars = _defaultSpecialCharsCheckBox.Checked = config.GetBool("PasswordGenerator", "IncludeSpecialChars", true);
+            _defaultLengthNumericUpDown.Value = _currentOptions.Length;
             UpdateUIFromOptions();
         }
 
@@ -905,6 +912,13 @@ namespace _ixlato.UI.Forms
 
         private void SaveSettingsButton_Click(object sender, EventArgs e)
         {
+            var config = AppConfig.Instance;
+            config.SetInt("PasswordGenerator", "DefaultLength", (int)_defaultLengthNumericUpDown.Value);
+            config.SetBool("PasswordGenerator", "IncludeUppercase", _defaultUppercaseCheckBox.Checked);
+            config.SetBool("PasswordGenerator", "IncludeLowercase", _defaultLowercaseCheckBox.Checked);
+            config.SetBool("PasswordGenerator", "IncludeNumbers", _defaultNumbersCheckBox.Checked);
+            config.SetBool("PasswordGenerator", "IncludeSpecialChars", _defaultSpecialCharsCheckBox.Checked);
+            config.SaveConfiguration();
             ShowStatus("设置已保存！");
         }
 
@@ -1144,21 +1158,12 @@ namespace _ixlato.UI.Forms
                 _suggestionsListBox.Items.Add($"  {GetStrengthText(kvp.Key)}: {kvp.Value}个");
             }
 
-            // 显示平均字符统计
-            var avgStats = new CharacterTypeStats
-            {
-                UppercaseCount = (int)analyses.Average(a => a.CharacterStats.UppercaseCount),
-                LowercaseCount = (int)analyses.Average(a => a.CharacterStats.LowercaseCount),
-                NumberCount = (int)analyses.Average(a => a.CharacterStats.NumberCount),
-                SpecialCharCount = (int)analyses.Average(a => a.CharacterStats.SpecialCharCount),
-                UniqueCharCount = (int)analyses.Average(a => a.CharacterStats.UniqueCharCount)
-            };
-
-            _uppercaseCountLabel.Text = $"平均大写字母: {avgStats.UppercaseCount:F1}";
-            _lowercaseCountLabel.Text = $"平均小写字母: {avgStats.LowercaseCount:F1}";
-            _numberCountLabel.Text = $"平均数字: {avgStats.NumberCount:F1}";
-            _specialCharCountLabel.Text = $"平均特殊字符: {avgStats.SpecialCharCount:F1}";
-            _uniqueCharCountLabel.Text = $"平均唯一字符: {avgStats.UniqueCharCount:F1}";
+            // 显示平均字符统计（保留小数）
+            _uppercaseCountLabel.Text = $"平均大写字母: {analyses.Average(a => a.CharacterStats.UppercaseCount):F1}";
+            _lowercaseCountLabel.Text = $"平均小写字母: {analyses.Average(a => a.CharacterStats.LowercaseCount):F1}";
+            _numberCountLabel.Text = $"平均数字: {analyses.Average(a => a.CharacterStats.NumberCount):F1}";
+            _specialCharCountLabel.Text = $"平均特殊字符: {analyses.Average(a => a.CharacterStats.SpecialCharCount):F1}";
+            _uniqueCharCountLabel.Text = $"平均唯一字符: {analyses.Average(a => a.CharacterStats.UniqueCharCount):F1}";
         }
 
         /// <summary>

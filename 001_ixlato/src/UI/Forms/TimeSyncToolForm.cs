@@ -32,6 +32,7 @@ namespace _ixlato.UI.Forms
         private TextBox _logTextBox;
         private ProgressBar _progressBar;
         private bool _disposed;
+        private readonly Timer _scheduleTimer = new Timer();
 
         public TimeSyncToolForm()
         {
@@ -45,6 +46,18 @@ namespace _ixlato.UI.Forms
             // run before this window opened.
             UpdateStatus(_timeSyncManager.LastResult);
             _timeSyncManager.SyncCompleted += OnSyncCompleted;
+            _scheduleTimer.Tick += async (s, e) => await PerformSyncAsync();
+            ApplySchedule();
+        }
+
+        /// <summary>
+        /// 启用定时同步但不后台运行时，本窗口打开期间按间隔同步（后台运行时由后台服务同步）
+        /// </summary>
+        private void ApplySchedule()
+        {
+            var settings = _timeSyncManager.GetSettings();
+            _scheduleTimer.Interval = (int)Math.Min(int.MaxValue, settings.SyncIntervalSeconds * 1000L);
+            _scheduleTimer.Enabled = settings.EnableScheduledSync && !settings.EnableBackgroundSync;
         }
 
         protected override string GetToolName()
@@ -61,6 +74,7 @@ namespace _ixlato.UI.Forms
                     // Unsubscribed only on an explicit dispose. The _disposed flag makes a
                     // repeated Dispose call harmless.
                     _timeSyncManager.SyncCompleted -= OnSyncCompleted;
+                    _scheduleTimer.Dispose();
                 }
                 _disposed = true;
             }
@@ -334,6 +348,7 @@ namespace _ixlato.UI.Forms
             // Applied right after saving so background behaviour follows the new settings without
             // a restart.
             _timeSyncManager.ApplyBackgroundPreference();
+            ApplySchedule();
 
             MessageBox.Show(this, "设置保存成功", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }

@@ -486,9 +486,12 @@ namespace _ixlato.Utils
                 {
                     foreach (ManagementObject obj in searcher.Get())
                     {
-                        // Dependent holds a WMI object path, not a bare PnP device ID, and the
-                        // lookup below matches on that full string.
+                        // Dependent holds a WMI object path, not a bare PnP device ID; the
+                        // lookup below needs the DeviceID key inside it.
                         string deviceID = obj["Dependent"]?.ToString() ?? "";
+                        var idMatch = System.Text.RegularExpressions.Regex.Match(deviceID, "DeviceID=\"(.*)\"");
+                        if (idMatch.Success)
+                            deviceID = idMatch.Groups[1].Value.Replace("\\\\", "\\");
                         if (string.IsNullOrEmpty(deviceID))
                             continue;
 
