@@ -33,6 +33,10 @@ while IFS= read -r name; do
 done < "$STUBS_DIR/winbin/names.txt"
 export PATH="$IXLATO_STATE/winbin:$PATH"
 
+# 服务控制管理器和 WMI Win32_Service 的服务表；netsh 的防火墙规则
+export WINSTUB_SERVICES="$IXLATO_STATE/services.txt"
+cp -n "$STUBS_DIR/services.txt" "$WINSTUB_SERVICES"
+
 # 注册表：HKLM 在 MONO_REGISTRY_PATH，HKCU 在 $HOME/.mono/registry
 export MONO_REGISTRY_PATH="$IXLATO_STATE/registry"
 export HOME="$IXLATO_STATE/home"
