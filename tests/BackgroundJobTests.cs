@@ -155,8 +155,9 @@ namespace ixlato.Tests
             AutorunTaskManager.Instance.AddTask(task);
             File.WriteAllText(AppPaths.HotkeySettingsFile, "<Settings><BackgroundMode>true</BackgroundMode></Settings>");
             AppConfig.Instance.SetBool("AppSettings", "QuickCopyBackgroundMode", true);
-            AppConfig.Instance.SetBool("TimeSync", "EnableScheduledSync", true);
-            AppConfig.Instance.SetBool("TimeSync", "EnableBackgroundSync", true);
+            var timeSync = TimeSyncManager.Instance.GetSettings();
+            timeSync.EnableScheduledSync = timeSync.EnableBackgroundSync = true;
+            TimeSyncManager.Instance.SaveSettings(timeSync);
             ConfigureInactivity(InactivityActionExecutor.InactivityActionType.LockScreen, false).BackgroundMode = true;
             var services = BackgroundServiceManager.Instance;
             try
@@ -178,7 +179,8 @@ namespace ixlato.Tests
                 AutorunTaskManager.Instance.RemoveTask(task.Id);
                 File.Delete(AppPaths.HotkeySettingsFile);
                 AppConfig.Instance.SetBool("AppSettings", "QuickCopyBackgroundMode", false);
-                AppConfig.Instance.SetBool("TimeSync", "EnableScheduledSync", false);
+                timeSync.EnableScheduledSync = timeSync.EnableBackgroundSync = false;
+                TimeSyncManager.Instance.SaveSettings(timeSync);
                 InactivityConfig.Instance.BackgroundMode = false;
             }
         }

@@ -161,6 +161,7 @@ namespace ixlato.Tests
                 UiThread.Run(() =>
                 {
                     form.Field<CheckBox>("_enableScheduleCheckBox").Checked = true;
+                    form.Field<CheckBox>("_enableBackgroundCheckBox").Checked = false;
                     form.Field<NumericUpDown>("_intervalNumeric").Value = 5;
                 });
                 commands = StubEnvironment.CommandsDuring(() =>
@@ -174,8 +175,7 @@ namespace ixlato.Tests
             finally
             {
                 form.Close();
-                AppConfig.Instance.SetBool("TimeSync", "EnableScheduledSync", false);
-                AppConfig.Instance.SetBool("TimeSync", "UseCustomServer", false);
+                TimeSyncManager.Instance.SaveSettings(new _ixlato.Core.Models.TimeSyncSettings { SyncIntervalSeconds = 3600 });
             }
         }
 

@@ -47,6 +47,7 @@ namespace _ixlato.UI.Forms
             UpdateStatus(_timeSyncManager.LastResult);
             _timeSyncManager.SyncCompleted += OnSyncCompleted;
             _scheduleTimer.Tick += async (s, e) => await PerformSyncAsync();
+            FormClosed += (s, e) => _scheduleTimer.Stop();
             ApplySchedule();
         }
 
