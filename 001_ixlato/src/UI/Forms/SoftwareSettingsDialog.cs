@@ -144,7 +144,6 @@ namespace _ixlato.UI.Forms
                 Location = new Point(235, 580),
                 Size = new Size(75, 25),
                 Text = "确定",
-                DialogResult = DialogResult.OK,
                 Anchor = AnchorStyles.Bottom | AnchorStyles.Right
             };
 
