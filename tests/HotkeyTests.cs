@@ -43,7 +43,7 @@ namespace ixlato.Tests
         }
     
         [Fact]
-        public void ConflictsNameExistingBindingsAndSystemCombinations()
+        public void ConflictsNameExistingBindingsSystemCombinationsAndMenuShortcuts()
         {
             var existing = new HotkeyBinding { Name = "已有", TriggerKeyCode = 0x54, Modifiers = 3 };
             var result = HotkeyConflictDetector.CheckConflict(0x54, 3, null, new List<HotkeyBinding> { existing });
@@ -54,6 +54,20 @@ namespace ixlato.Tests
             Assert.Equal(HotkeyConflictType.System, system.Type);
             Assert.Equal("锁定屏幕", system.Name);
             Assert.False(HotkeyConflictDetector.CheckConflict(0x43, 2, null, new List<HotkeyBinding>()).HasConflict);
+
+            // 主窗口菜单的快捷键（关于：F1）
+            var main = UiThread.Run(() => { var form = new _ixlato.Form1(); form.Show(); return form; });
+            try
+            {
+                MainFormManager.ClearCache();
+                var menu = Assert.Single(UiThread.Run(() => HotkeyConflictDetector.CheckConflict(0x70, 0, null, new List<HotkeyBinding>())).Conflicts);
+                Assert.Equal((HotkeyConflictType.ApplicationMenu, "关于(A)..."), (menu.Type, menu.Name));
+            }
+            finally
+            {
+                UiThread.Run(main.Dispose);
+                MainFormManager.ClearCache();
+            }
         }
 
         [Fact]

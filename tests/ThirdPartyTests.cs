@@ -6,6 +6,7 @@ using _ixlato.Core.Configuration;
 using _ixlato.Core.Managers;
 using _ixlato.Core.Models;
 using _ixlato.Tools.UtilityTools;
+using _ixlato.UI.Forms;
 using Xunit;
 
 namespace ixlato.Tests
@@ -138,6 +139,58 @@ namespace ixlato.Tests
             {
                 File.Delete(updater);
                 File.Move(updater + ".real", updater);
+            }
+        }
+    
+        [Fact]
+        public void DiyEditorEntriesBecomeTheThirdPartyTreeInDiyMode()
+        {
+            var editor = new DialogDriver<DiyEditorForm>(() => new DiyEditorForm());
+            try
+            {
+                editor.Click("_addCategoryButton");
+                UiThread.Run(() =>
+                {
+                    editor.Field<TextBox>("_categoryIdTextBox").Text = "mytools";
+                    editor.Field<TextBox>("_categoryNameTextBox").Text = "我的工具";
+                });
+                editor.Click("categorySaveButton");
+                var categories = editor.Field<ListView>("_categoryListView");
+                Assert.True(StubEnvironment.WaitFor(() => UiThread.Run(() => categories.Items.Count) == 1, 5000));
+                UiThread.Run(() => categories.Items[0].Selected = true);
+                editor.Click("_addSoftwareButton");
+                UiThread.Run(() =>
+                {
+                    editor.Field<TextBox>("_softwareIdTextBox").Text = "tiny-local";
+                    editor.Field<TextBox>("_softwareNameTextBox").Text = "本地小工具";
+                    editor.Field<TextBox>("_softwareExecutablePathTextBox").Text = "tiny.exe";
+                });
+                editor.Click("softwareSaveButton");
+                Assert.True(StubEnvironment.WaitFor(() => File.Exists(Path.Combine(AppPaths.DiyDirectory, "mytools.json")), 5000));
+            }
+            finally
+            {
+                editor.Close();
+            }
+
+            File.Copy(Environment.GetEnvironmentVariable("STUB_UPDATE_FILE"), Path.Combine(AppPaths.DiyDirectory, "tiny.exe"), true);
+            AppConfig.Instance.SetString("ThirdPartyTools", "Mode", "Diy");
+            try
+            {
+                ToolManager.Instance.RemoveRootCategory("third-party");
+                _ixlato.Core.Initializers.ToolInitializer.InitializeAsync().Wait();
+                var category = ToolManager.Instance.FindCategory("third-party").SubCategories.Single();
+                Assert.Equal("我的工具", category.Name);
+                var tool = category.Tools.Single();
+                Assert.Equal("本地小工具", tool.Name);
+                Assert.True(tool.Execute().Success);
+                Assert.True(StubEnvironment.WaitFor(() => StubEnvironment.Commands().Any(c => c.StartsWith("started " + Path.Combine(AppPaths.DiyDirectory, "tiny.exe")))));
+            }
+            finally
+            {
+                AppConfig.Instance.SetString("ThirdPartyTools", "Mode", "Cloud");
+                ToolManager.Instance.RemoveRootCategory("third-party");
+                Directory.Delete(AppPaths.DiyDirectory, true);
             }
         }
     }

@@ -62,7 +62,7 @@ namespace _ixlato.Core.Managers
                 foreach (var item in AllMenuItems(menu.Items))
                 {
                     if (item.ShortcutKeys != Keys.None && ToKeyCode(item.ShortcutKeys) == keyCode && ToModifiers(item.ShortcutKeys) == modifiers)
-                        result.Conflicts.Add(new HotkeyConflict { Type = HotkeyConflictType.ApplicationMenu, Name = item.Text, Description = HotkeyDisplayHelper.GetKeyDisplayText(keyCode, modifiers) });
+                        result.Conflicts.Add(new HotkeyConflict { Type = HotkeyConflictType.ApplicationMenu, Name = item.Text.Replace("&", ""), Description = HotkeyDisplayHelper.GetKeyDisplayText(keyCode, modifiers) });
                 }
             }
 
