@@ -54,6 +54,8 @@ namespace _ixlato
 
             var mainForm = new Form1();
             context.MainForm = mainForm;
+            // Application.Exit（如更新后退出）在模态对话框中调用时，主窗口被释放也要结束消息循环
+            mainForm.Disposed += (s, e) => Application.ExitThread();
             mainForm.Show();
 
             // 首次运行时创建桌面快捷方式
