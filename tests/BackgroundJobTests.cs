@@ -140,6 +140,33 @@ namespace ixlato.Tests
         }
     
         [Fact]
+        public void TaskEditDialogStaysOpenOnInvalidInputAndBuildsTheTask()
+        {
+            var driver = new DialogDriver<AutorunTaskEditDialog>(() => new AutorunTaskEditDialog());
+            try
+            {
+                UiThread.Run(() => driver.Field<TextBox>("_nameTextBox").Text = "");
+                driver.Click("_okButton");
+                Assert.True(DialogDriver<Form>.CloseWindow("输入错误"));
+                Assert.True(UiThread.Run(() => driver.Dialog.Visible));
+
+                UiThread.Run(() =>
+                {
+                    driver.Field<DateTimePicker>("_timePicker").Value = DateTime.Today.AddHours(22).AddMinutes(15);
+                    driver.Field<RadioButton>("_restartRadio").Checked = true;
+                });
+                driver.Click("_okButton");
+                Assert.Equal(DialogResult.OK, driver.WaitClosed());
+                var task = Assert.IsType<ShutdownAutorunTask>(driver.Dialog.Task);
+                Assert.Equal(("每日22:15重启", new TimeSpan(22, 15, 0), true), (task.Name, task.ExecutionTime, task.IsRestart));
+            }
+            finally
+            {
+                driver.Close();
+            }
+        }
+
+        [Fact]
         public void BackgroundServicesStartAtInitializeWhenTheirSettingsSaySo()
         {
             var binding = new HotkeyBinding { Name = "后台", TriggerKeyCode = 0x77, Modifiers = 2, BindingType = 1, TextContent = "x" };
