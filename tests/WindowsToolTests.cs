@@ -138,7 +138,7 @@ namespace ixlato.Tests
             Registry.SetValue(key, "CurrentBuildNumber", "7601");
             try
             {
-                var commands = StubEnvironment.CommandsDuring(() => Assert.True(new WindowsUpdateTool().Execute().Success));
+                Assert.True(new WindowsUpdateTool().Execute().Success);
                 Assert.True(StubEnvironment.WaitFor(() => StubEnvironment.Commands().Last() == "wuapp.exe"));
             }
             finally
