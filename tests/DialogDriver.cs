@@ -16,7 +16,14 @@ namespace ixlato.Tests
         public DialogDriver(Func<T> create)
         {
             Dialog = UiThread.Run(create);
-            UiThread.Post(() => Result = Dialog.ShowDialog());
+            UiThread.Post(() =>
+            {
+                var result = Dialog.ShowDialog();
+                // Mono 的 ShowDialog 会设置 Owner 且不解除；关闭后解除，免得进程退出时终结器在已释放的字体上重新布局而崩溃
+                foreach (var owned in Dialog.OwnedForms) owned.Owner = null;
+                Dialog.Owner = null;
+                Result = result;
+            });
             StubEnvironment.WaitFor(() => UiThread.Run(() => Dialog.Visible), 5000);
         }
 
