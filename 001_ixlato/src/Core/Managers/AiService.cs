@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading.Tasks;
 using _ixlato.Core.Models;
@@ -107,12 +106,7 @@ namespace _ixlato.Core.Managers
 
         private static async Task<TResponse> PostAsync<TResponse>(AiModelConfig model, string path, object body) where TResponse : class
         {
-            string json;
-            using (var stream = new MemoryStream())
-            {
-                new DataContractJsonSerializer(body.GetType()).WriteObject(stream, body);
-                json = Encoding.UTF8.GetString(stream.ToArray());
-            }
+            string json = RemoteConfigLoader.Serialize(body);
 
             using (var message = new HttpRequestMessage(HttpMethod.Post, model.ApiBaseUrl.TrimEnd('/') + "/" + path))
             {

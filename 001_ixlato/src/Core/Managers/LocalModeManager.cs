@@ -446,12 +446,8 @@ namespace _ixlato.Core.Managers
                     .Where(c => c != null)
                     .Concat(localCategories.Where(l => !categories.Any(c => c.Id == l.Id) && !updateInfo.RemovedCategories.Contains(l.Id)))
                     .ToList();
-                using (var stream = new MemoryStream())
-                {
-                    new System.Runtime.Serialization.Json.DataContractJsonSerializer(typeof(List<ThirdPartyCategory>)).WriteObject(stream, savedCategories);
-                    // 加密后保存
-                    ConfigEncryption.EncryptFile(LocalCategoriesFilePath, System.Text.Encoding.UTF8.GetString(stream.ToArray()));
-                }
+                // 加密后保存
+                ConfigEncryption.EncryptFile(LocalCategoriesFilePath, RemoteConfigLoader.Serialize(savedCategories));
                 progress?.Report($"已更新分类列表，共 {categories.Count} 个分类");
                 
                 int totalToSync = categoriesToSync.Count;

@@ -64,6 +64,18 @@ namespace _ixlato.Core.Managers
         }
 
         /// <summary>
+        /// 按DataContract序列化为JSON
+        /// </summary>
+        internal static string Serialize(object value)
+        {
+            using (var stream = new MemoryStream())
+            {
+                new DataContractJsonSerializer(value.GetType()).WriteObject(stream, value);
+                return Encoding.UTF8.GetString(stream.ToArray());
+            }
+        }
+
+        /// <summary>
         /// 按DataContract反序列化JSON
         /// </summary>
         internal static T Deserialize<T>(string json) where T : class
