@@ -19,34 +19,30 @@ namespace _ixlato.Core.Managers
         /// <summary>
         /// 加载分类列表，失败时返回空列表
         /// </summary>
-        public static async Task<List<ThirdPartyCategory>> LoadCategoriesAsync(string url, bool forceRefresh = false, bool skipCloudCheck = false)
+        public static Task<List<ThirdPartyCategory>> LoadCategoriesAsync(string url, bool forceRefresh = false, bool skipCloudCheck = false)
         {
-            try
-            {
-                string json = await DownloadStringAsync(url).ConfigureAwait(false);
-                return Deserialize<List<ThirdPartyCategory>>(json) ?? new List<ThirdPartyCategory>();
-            }
-            catch (Exception ex)
-            {
-                LogManager.LogError($"加载分类列表失败: {url}", ex);
-                return new List<ThirdPartyCategory>();
-            }
+            return LoadListAsync<ThirdPartyCategory>(url, "分类列表");
         }
 
         /// <summary>
         /// 加载软件列表，失败时返回空列表
         /// </summary>
-        public static async Task<List<ThirdPartySoftware>> LoadSoftwareListAsync(string url)
+        public static Task<List<ThirdPartySoftware>> LoadSoftwareListAsync(string url)
+        {
+            return LoadListAsync<ThirdPartySoftware>(url, "软件列表");
+        }
+
+        private static async Task<List<T>> LoadListAsync<T>(string url, string listName)
         {
             try
             {
                 string json = await DownloadStringAsync(url).ConfigureAwait(false);
-                return Deserialize<List<ThirdPartySoftware>>(json) ?? new List<ThirdPartySoftware>();
+                return Deserialize<List<T>>(json) ?? new List<T>();
             }
             catch (Exception ex)
             {
-                LogManager.LogError($"加载软件列表失败: {url}", ex);
-                return new List<ThirdPartySoftware>();
+                LogManager.LogError($"加载{listName}失败: {url}", ex);
+                return new List<T>();
             }
         }
 
