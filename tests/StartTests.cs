@@ -118,6 +118,18 @@ namespace ixlato.Tests
                 UiThread.Run(() => tree.LoadCategories());
                 Assert.Equal("默认收藏夹 [默认] (1)", UiThread.Run(() => tree.Nodes[0].Nodes[0].Text));
                 Assert.Equal(new[] { "计算器" }, UiThread.Run(() => NodeTexts(tree.Nodes[0].Nodes[0].Nodes)));
+
+                // 另一个收藏夹设为默认、删除内置的默认收藏夹；下次启动只有它，是唯一的默认，修改时间是保存的时间
+                var before = (FavoriteCollectionManager)Activator.CreateInstance(typeof(FavoriteCollectionManager), true);
+                var team = before.CreateCollection("Work Team");
+                before.AddToolToCollection(team.Id, tool);
+                before.SetDefaultCollection(team.Id);
+                before.DeleteCollection("default-favorites");
+                var after = (FavoriteCollectionManager)Activator.CreateInstance(typeof(FavoriteCollectionManager), true);
+                Assert.Equal(new[] { "Work Team" }, after.Collections.Select(c => c.Name));
+                Assert.Same(after.DefaultCollection, after.Collections.Single(c => c.IsDefault));
+                var saved = team.LastModifiedTime;
+                Assert.Equal(saved.AddTicks(-saved.Ticks % TimeSpan.TicksPerSecond), after.DefaultCollection.LastModifiedTime);
             }
             finally
             {
@@ -135,6 +147,8 @@ namespace ixlato.Tests
             {
                 form.Size = new Size(1000, 640);
                 tree.Nodes[2].Expand();
+                FavoriteCollectionManager.Instance.AddToolToCollection("default-favorites", ToolManager.Instance.GetTool("计算器"));
+                tree.Nodes[0].Nodes[0].Expand();
                 tree.SelectedNode = tree.Nodes[2].Nodes.Cast<TreeNode>().First(n => n.Text == "密码生成器");
                 UIStateManager.SaveSelectedState(tree);
             });
@@ -149,12 +163,14 @@ namespace ixlato.Tests
                     Assert.Equal(new Size(1000, 640), form.Size);
                     Assert.True(tree.Nodes[2].IsExpanded);
                     Assert.False(tree.Nodes[1].IsExpanded);
+                    Assert.True(tree.Nodes[0].Nodes[0].IsExpanded);
                     Assert.Equal("密码生成器", tree.SelectedNode.Text);
                     Assert.Equal("密码生成器", Field<Label>(Field<ToolDetailPanel>(form, "toolDetailPanel1"), "_titleLabel").Text);
                 });
             }
             finally
             {
+                UiThread.Run(() => FavoriteCollectionManager.Instance.RemoveToolFromCollection("default-favorites", "计算器"));
                 Exit(form);
             }
         }

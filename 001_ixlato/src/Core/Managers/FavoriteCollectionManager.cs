@@ -394,6 +394,7 @@ namespace _ixlato.Core.Managers
                     return;
 
                 // 先移除所有非默认收藏夹（默认收藏夹已在构造函数中创建）
+                var previousDefault = _defaultCollection;
                 var nonDefaultCollections = _collections.Where(kvp => !kvp.Value.IsDefault).ToList();
                 foreach (var kvp in nonDefaultCollections)
                 {
@@ -432,13 +433,6 @@ namespace _ixlato.Core.Managers
                             Color = System.Drawing.Color.FromArgb(colorArgb)
                         };
 
-                        // 设置最后修改时间
-                        if (!string.IsNullOrEmpty(lastModifiedTimeStr) &&
-                            DateTime.TryParse(lastModifiedTimeStr, out DateTime lastModifiedTime))
-                        {
-                            collection.LastModifiedTime = lastModifiedTime;
-                        }
-
                         // 添加工具
                         foreach (var toolElement in collectionElement.Elements("Tool"))
                         {
@@ -449,14 +443,21 @@ namespace _ixlato.Core.Managers
                             }
                         }
 
+                        // 设置最后修改时间（在添加工具之后，添加工具会更新它）
+                        if (!string.IsNullOrEmpty(lastModifiedTimeStr) &&
+                            DateTime.TryParse(lastModifiedTimeStr, out DateTime lastModifiedTime))
+                        {
+                            collection.LastModifiedTime = lastModifiedTime;
+                        }
+
                         _collections[id] = collection;
 
-                        // If the file marks more than one collection as default, the last one
-                        // loaded becomes _defaultCollection while the others keep IsDefault set.
-                        // The built-in default also keeps its flag if the file names a different
-                        // default.
+                        // Only the file's default keeps the flag. If the file marks more than one
+                        // collection as default, the last one loaded wins.
                         if (isDefault)
                         {
+                            if (_defaultCollection != null && _defaultCollection != collection)
+                                _defaultCollection.IsDefault = false;
                             _defaultCollection = collection;
                         }
                     }
@@ -465,6 +466,11 @@ namespace _ixlato.Core.Managers
                         Debug.WriteLine("加载收藏夹集合时发生错误：" + ex.Message);
                     }
                 }
+
+                // 文件另有默认收藏夹而没有之前的默认收藏夹时，之前的默认收藏夹已被删除
+                if (previousDefault != null && previousDefault != _defaultCollection &&
+                    _collections.TryGetValue(previousDefault.Id, out var stale) && stale == previousDefault)
+                    _collections.Remove(previousDefault.Id);
             }
             catch (Exception ex)
             {

@@ -21,7 +21,8 @@ namespace _ixlato.Core.Managers
 
         /// <summary>
         /// 保存展开的分类。在BeforeExpand/BeforeCollapse中调用，此时节点自身的状态还未改变，
-        /// 所以读取分类的IsExpanded；树中没有的分类保留原来的记录。
+        /// 分类的IsExpanded已是新状态，所以只记录两者不同的节点；其他分类（包括树重建时新建、
+        /// 还未恢复的节点）保留原来的记录。
         /// </summary>
         public static void SaveExpandedState(TreeView treeView)
         {
@@ -31,8 +32,10 @@ namespace _ixlato.Core.Managers
             var config = AppConfig.Instance;
             var expanded = config.GetString(Section, "ExpandedCategories", "")
                 .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            foreach (var category in AllNodes(treeView.Nodes).Select(n => n.Tag).OfType<ICategory>())
+            foreach (var node in AllNodes(treeView.Nodes))
             {
+                if (!(node.Tag is ICategory category) || category.IsExpanded == node.IsExpanded)
+                    continue;
                 expanded.Remove(category.Id);
                 if (category.IsExpanded)
                     expanded.Add(category.Id);
