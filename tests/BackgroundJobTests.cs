@@ -51,6 +51,19 @@ namespace ixlato.Tests
         [Fact]
         public void InactivityWithoutForceAsksFirstAndDoesNothingWhenRefused()
         {
+            // 通知时间不小于超时时间的配置被拒绝：只显示验证错误，不说已保存
+            ConfigureInactivity(InactivityActionExecutor.InactivityActionType.LockScreen, false);
+            var form = new DialogDriver<InactivityManagerForm>(() => new InactivityManagerForm());
+            UiThread.Run(() =>
+            {
+                form.Field<CheckBox>("_showNotificationCheckBox").Checked = true;
+                form.Field<NumericUpDown>("_notificationMinutesNumericUpDown").Value = 60;
+            });
+            form.Click("_saveButton");
+            Assert.True(DialogDriver<Form>.CloseWindow("错误"));
+            Assert.False(StubEnvironment.WaitFor(() => UiThread.Run(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == "成功")), 1000));
+            form.Close();
+
             ConfigureInactivity(InactivityActionExecutor.InactivityActionType.LockScreen, false);
             var manager = UiThread.Run(() => new InactivityManager());
             bool executed = false;

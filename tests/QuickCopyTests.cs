@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using _ixlato.Core.Managers;
@@ -90,14 +91,33 @@ namespace ixlato.Tests
         }
 
         [Fact]
-        public void ItemDialogStaysOpenOnInvalidInputAndKeepsCapturedContent()
+        public void ItemAndGroupDialogsStayOpenOnInvalidInputListGroupsByNameAndKeepCapturedContent()
         {
             var manager = QuickCopyManager.Instance;
-            var driver = new DialogDriver<QuickCopyItemEditDialog>(() => new QuickCopyItemEditDialog(null, manager));
-            driver.Click("_okButton");
-            Assert.True(DialogDriver<QuickCopyItemEditDialog>.CloseWindow("验证失败"));
-            Assert.True(UiThread.Run(() => driver.Dialog.Visible));
-            driver.Close();
+            var group = new QuickCopyGroup { Name = "分组甲" };
+            UiThread.Run(() => Assert.True(manager.AddGroup(group)));
+            try
+            {
+                var driver = new DialogDriver<QuickCopyItemEditDialog>(() => new QuickCopyItemEditDialog(null, manager));
+                var groups = driver.Field<ComboBox>("_groupComboBox");
+                Assert.Equal(new[] { "（无）", "分组甲" }, UiThread.Run(() => groups.Items.Cast<object>().Select(groups.GetItemText).ToArray()));
+                driver.Click("_okButton");
+                Assert.True(DialogDriver<QuickCopyItemEditDialog>.CloseWindow("验证失败"));
+                Assert.True(UiThread.Run(() => driver.Dialog.Visible));
+                driver.Close();
+
+                var groupDriver = new DialogDriver<QuickCopyGroupEditDialog>(() => new QuickCopyGroupEditDialog(null, manager));
+                UiThread.Run(() => groupDriver.Field<TextBox>("_descriptionTextBox").Text = "说明");
+                groupDriver.Click("_okButton");
+                Assert.True(DialogDriver<QuickCopyGroupEditDialog>.CloseWindow("验证失败"));
+                Assert.True(UiThread.Run(() => groupDriver.Dialog.Visible));
+                Assert.Equal("说明", UiThread.Run(() => groupDriver.Field<TextBox>("_descriptionTextBox").Text));
+                groupDriver.Close();
+            }
+            finally
+            {
+                UiThread.Run(() => manager.DeleteGroup(group.Id));
+            }
 
             var item = new QuickCopyItem { Name = "已捕获", Content = "捕获的内容" };
             UiThread.Run(() => Assert.True(manager.AddItem(item)));

@@ -627,8 +627,8 @@ namespace _ixlato.UI.Forms
             try
             {
                 // Errors from SaveConfiguration arrive already wrapped with a message prefix.
-                SaveConfiguration();
-                MessageBox.Show("配置已保存", "成功", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                if (SaveConfiguration())
+                    MessageBox.Show("配置已保存", "成功", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex)
             {
@@ -732,7 +732,7 @@ namespace _ixlato.UI.Forms
         /// <summary>
         /// 保存配置到文件
         /// </summary>
-        private void SaveConfiguration()
+        private bool SaveConfiguration()
         {
             try
             {
@@ -761,11 +761,12 @@ namespace _ixlato.UI.Forms
                 if (!validationResult.IsValid)
                 {
                     MessageBox.Show($"配置验证失败：{validationResult.GetErrorMessage()}", "错误", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    return;
+                    return false;
                 }
 
                 // 保存配置
                 this._config.SaveConfiguration();
+                return true;
             }
             catch (Exception ex)
             {

@@ -126,7 +126,7 @@ namespace _ixlato.UI.Forms
             yPos += 35;
             
             // 按钮
-            _okButton = new Button { Text = "确定", Location = new System.Drawing.Point(300, yPos), Size = new System.Drawing.Size(80, 30), DialogResult = DialogResult.OK };
+            _okButton = new Button { Text = "确定", Location = new System.Drawing.Point(300, yPos), Size = new System.Drawing.Size(80, 30) };
             _cancelButton = new Button { Text = "取消", Location = new System.Drawing.Point(390, yPos), Size = new System.Drawing.Size(80, 30), DialogResult = DialogResult.Cancel };
             
             // 添加控件到窗体
@@ -314,8 +314,8 @@ namespace _ixlato.UI.Forms
             if (ValidateInput())
             {
                 CreateQuickCopyGroup();
-                // DialogResult.OK closes the form. Setting None in the else branch cancels the
-                // automatic close that the button's own DialogResult would trigger.
+                // DialogResult.OK closes the form. The button carries no DialogResult, so a
+                // refused OK leaves the dialog open with its input.
                 DialogResult = System.Windows.Forms.DialogResult.OK;
             }
             else

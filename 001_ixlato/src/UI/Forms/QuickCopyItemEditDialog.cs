@@ -173,7 +173,8 @@ namespace _ixlato.UI.Forms {
             _groupComboBox = new ComboBox() {
                 Location = new System.Drawing.Point(110, y - 2),
                 Size = new System.Drawing.Size(350, 23),
-                DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList
+                DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList,
+                DisplayMember = "Name"
             };
             y += 50;
 
