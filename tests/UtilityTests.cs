@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using _ixlato.Core.Configuration;
 using _ixlato.Core.Managers;
@@ -256,6 +257,22 @@ namespace ixlato.Tests
                 UiThread.Run(() => form.Dialog.Controls.OfType<TabControl>().First().SelectedIndex = 1);
                 form.Click("扫描屏幕");
                 Assert.True(StubEnvironment.WaitFor(() => UiThread.Run(() => form.Field<TextBox>("_decodeResultTextBox").Text) == "二维码 ixlato 123", 10000));
+
+                // 从图片解析时选中一个不是图片的文件：窗口留着并说明读不了
+                var notImage = Path.Combine(StubEnvironment.StateDirectory, "不是图片.png");
+                File.WriteAllText(notImage, "text");
+                form.Click("从图片解析");
+                Assert.True(StubEnvironment.WaitFor(() => UiThread.Run(() => Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "DialogForm")), 5000));
+                UiThread.Run(() =>
+                {
+                    var fields = BindingFlags.NonPublic | BindingFlags.Instance;
+                    var dialogForm = Application.OpenForms.Cast<Form>().First(f => f.GetType().Name == "DialogForm");
+                    var fileDialog = dialogForm.GetType().GetField("owner", fields).GetValue(dialogForm);
+                    ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", fields).GetValue(fileDialog)).Text = notImage;
+                    ((Button)typeof(FileDialog).GetField("openSaveButton", fields).GetValue(fileDialog)).PerformClick();
+                });
+                Assert.True(StubEnvironment.WaitFor(() => UiThread.Run(() => form.Field<Label>("_statusLabel").Text) == "无法读取图片：不是图片.png", 5000));
+                Assert.True(UiThread.Run(() => form.Dialog.Visible));
             }
             finally
             {

@@ -530,7 +530,7 @@ namespace _ixlato.Tools.WindowsTools
         protected override ToolExecutionResult ExecuteInternal()
         {
             // /k keeps the console open after sfc finishes so the result stays visible.
-            return ProcessHelper.SafeStartProcess("cmd.exe", "/k sfc /scannow", "", true) ? ToolExecutionResult.CreateSuccess("已成功启动系统文件检查") : ToolExecutionResult.CreateFailure("无法启动系统文件检查（需要管理员权限）");
+            return ProcessHelper.SafeStartProcess("cmd.exe", "/k sfc /scannow") ? ToolExecutionResult.CreateSuccess("已成功启动系统文件检查") : ToolExecutionResult.CreateFailure("无法启动系统文件检查（需要管理员权限）");
         }
     }
 

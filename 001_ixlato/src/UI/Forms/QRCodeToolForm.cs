@@ -267,8 +267,16 @@ namespace _ixlato.UI.Forms
         {
             using (var dialog = new OpenFileDialog { Filter = "图片文件|*.png;*.jpg;*.jpeg;*.bmp;*.gif|所有文件|*.*" })
             {
-                if (dialog.ShowDialog(this) == DialogResult.OK)
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                    return;
+                try
+                {
                     ShowDecoded(new Bitmap(dialog.FileName));
+                }
+                catch (ArgumentException)
+                {
+                    _statusLabel.Text = "无法读取图片：" + System.IO.Path.GetFileName(dialog.FileName);
+                }
             }
         }
 
