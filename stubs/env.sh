@@ -48,5 +48,6 @@ cp -rn "$STUBS_DIR/registry/CurrentUser" "$HOME/.mono/registry/"
 export STUB_UPDATE_FILE="${STUB_UPDATE_FILE:-$STUB_BUILD/TinyTool.exe}"
 python3 "$STUBS_DIR/server.py" --port "$STUB_PORT" --tiny "$STUB_BUILD/TinyTool.exe" --update-file "$STUB_UPDATE_FILE" > "$IXLATO_STATE/server.log" 2>&1 &
 STUB_SERVER_PID=$!
-for i in $(seq 50); do grep -q "stub server" "$IXLATO_STATE/server.log" 2>/dev/null && break; sleep 0.1; done
-grep -q "stub server" "$IXLATO_STATE/server.log" || { cat "$IXLATO_STATE/server.log" >&2; echo "替身服务器没有启动（端口 $STUB_PORT 或 UDP 123 已被占用？）" >&2; return 1; }
+# 繁忙的机器上启动可能较慢，最多等 60 秒；没有启动时不留下替身服务器
+for i in $(seq 600); do grep -q "stub server" "$IXLATO_STATE/server.log" 2>/dev/null && break; kill -0 $STUB_SERVER_PID 2>/dev/null || break; sleep 0.1; done
+grep -q "stub server" "$IXLATO_STATE/server.log" || { kill $STUB_SERVER_PID 2>/dev/null || true; cat "$IXLATO_STATE/server.log" >&2; echo "替身服务器没有启动（端口 $STUB_PORT 或 UDP 123 已被占用？）" >&2; return 1; }

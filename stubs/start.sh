@@ -24,5 +24,5 @@ python3 "$ROOT/stubs/config.py" "$APP/Data/AppConfig.xml" \
     "AppSettings/UpdateCheckUrl=http://127.0.0.1:$STUB_PORT/update/update.json" \
     "AppSettings/AiApiBaseUrl=http://127.0.0.1:$STUB_PORT/ai"
 mono "$APP/ixlato.exe"
-# 程序更新后由更新程序重新启动的主程序也要用到替身服务器
-while pgrep -f "$APP/ixlato.exe" >/dev/null || pgrep -f "$APP/Updater.exe" >/dev/null; do sleep 1; done
+# 程序更新后由更新程序重新启动的主程序也要用到替身服务器（替身服务器的命令行也含 ixlato.exe 的路径，不算）
+while pgrep -f "$APP/(ixlato|Updater)\.exe" | grep -qvx "$STUB_SERVER_PID"; do sleep 1; done
