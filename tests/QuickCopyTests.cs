@@ -29,8 +29,8 @@ namespace ixlato.Tests
                 thread.SetApartmentState(ApartmentState.STA);
                 thread.Start();
                 Assert.True(StubEnvironment.WaitFor(() => _box != null, 5000));
-                Thread.Sleep(300);
-                using (var p = Process.Start("xdotool", "search --name receiver windowfocus")) p.WaitForExit();
+                // 等到窗口显示出来并真正拿到 X 输入焦点
+                using (var p = Process.Start("xdotool", "search --sync --onlyvisible --name receiver windowfocus --sync")) p.WaitForExit();
             }
 
             public string Text => (string)_box.Invoke(new Func<string>(() => _box.Text));
@@ -55,7 +55,7 @@ namespace ixlato.Tests
                     HotkeyTests.PressKeys("ctrl+alt+2");
                     Assert.True(StubEnvironment.WaitFor(() => receiver.Text == "选中的文字", 5000));
                 }
-                Assert.Equal("原来的剪贴板", UiThread.Run(() => Clipboard.GetText()));
+                Assert.True(StubEnvironment.WaitFor(() => UiThread.Run(() => Clipboard.GetText()) == "原来的剪贴板", 5000));
             }
             finally
             {

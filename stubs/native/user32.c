@@ -43,6 +43,8 @@ static HOOKPROC hooks[MAX_HOOKS];
 static int hook_count;
 static int key_down[256];
 static int record_started;
+static int record_live;   /* 1：XRecord 已在记录；-1：无法记录 */
+static pthread_cond_t live_changed = PTHREAD_COND_INITIALIZER;
 static Display *out_display;
 
 /* 自己发出的按键：XRecord 看到它们时标为注入 */
@@ -108,8 +110,17 @@ static void *call_hooks(void *arg)
     return NULL;
 }
 
+static void set_record_live(int live)
+{
+    pthread_mutex_lock(&lock);
+    if (!record_live) record_live = live;
+    pthread_cond_broadcast(&live_changed);
+    pthread_mutex_unlock(&lock);
+}
+
 static void on_record(XPointer display, XRecordInterceptData *data)
 {
+    if (data->category == XRecordStartOfData) set_record_live(1);
     if (data->category == XRecordFromServer && data->data_len > 0) {
         int type = data->data[0] & 0x7f, keycode = data->data[1];
         if (type == KeyPress || type == KeyRelease) {
@@ -144,7 +155,7 @@ static void on_record(XPointer display, XRecordInterceptData *data)
 static void *record_thread(void *unused)
 {
     Display *control = XOpenDisplay(NULL), *data = XOpenDisplay(NULL);
-    if (!control || !data) return NULL;
+    if (!control || !data) { set_record_live(-1); return NULL; }
     XRecordRange *range = XRecordAllocRange();
     range->device_events.first = KeyPress;
     range->device_events.last = KeyRelease;
@@ -152,6 +163,7 @@ static void *record_thread(void *unused)
     XRecordContext context = XRecordCreateContext(control, 0, &clients, 1, &range, 1);
     XSync(control, False);
     XRecordEnableContext(data, context, on_record, (XPointer)control);
+    set_record_live(-1);
     return NULL;
 }
 
@@ -165,6 +177,8 @@ intptr_t SetWindowsHookEx(int idHook, HOOKPROC proc, void *module, uint32_t thre
         XInitThreads();
         record_started = pthread_create(&thread, NULL, record_thread, NULL) == 0;
     }
+    /* 像 Windows 一样，返回时钩子已经能看到之后的每个按键 */
+    while (record_started && !record_live) pthread_cond_wait(&live_changed, &lock);
     pthread_mutex_unlock(&lock);
     return (intptr_t)proc;
 }
