@@ -32,7 +32,7 @@ namespace ixlato.Tests
                 {
                     PressKeys("ctrl+t");
                     PressKeys("ctrl+alt+t");
-                    StubEnvironment.WaitFor(() => StubEnvironment.Commands().Last().StartsWith("SendInput"), 5000);
+                    StubEnvironment.WaitFor(() => StubEnvironment.Commands().LastOrDefault()?.StartsWith("SendInput") == true, 5000);
                 });
                 Assert.Equal(new[] { "SendInput hello" }, typed);
             }

@@ -139,7 +139,7 @@ namespace ixlato.Tests
             try
             {
                 Assert.True(new WindowsUpdateTool().Execute().Success);
-                Assert.True(StubEnvironment.WaitFor(() => StubEnvironment.Commands().Last() == "wuapp.exe"));
+                Assert.True(StubEnvironment.WaitFor(() => StubEnvironment.Commands().LastOrDefault() == "wuapp.exe"));
             }
             finally
             {
@@ -153,7 +153,7 @@ namespace ixlato.Tests
             try
             {
                 Assert.True(new NetworkAndSharingCenterTool().Execute().Success);
-                Assert.True(StubEnvironment.WaitFor(() => StubEnvironment.Commands().Last() == "control.exe ncpa.cpl"));
+                Assert.True(StubEnvironment.WaitFor(() => StubEnvironment.Commands().LastOrDefault() == "control.exe ncpa.cpl"));
             }
             finally
             {
