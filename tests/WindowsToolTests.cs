@@ -241,6 +241,8 @@ namespace ixlato.Tests
                 Assert.Equal("Stopped", State("W32Time"));
 
                 Select("W32Time");
+                // 关闭消息框之后程序才刷新所选服务、启用启动按钮
+                Assert.True(StubEnvironment.WaitFor(() => UiThread.Run(() => form.Field<Button>("_startButton").Enabled), 5000));
                 form.Click("_startButton");
                 Assert.True(DialogDriver<Form>.CloseWindow("成功"));
                 Assert.Equal("Running", State("W32Time"));
