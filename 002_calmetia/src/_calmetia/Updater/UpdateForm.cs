@@ -31,7 +31,8 @@ namespace _calmetia.Updater
             _programName = programName;
             
             InitializeComponent();
-            StartUpdate();
+            // 窗口句柄创建之后才开始，更新线程才能用Invoke更新界面
+            this.Load += (s, e) => StartUpdate();
         }
 
         private void InitializeComponent()
@@ -135,13 +136,13 @@ namespace _calmetia.Updater
                 UpdateStatus("安装新版本...", 80);
                 InstallNewVersion();
                 
-                // 5. 清理临时文件
-                UpdateStatus("清理临时文件...", 90);
-                CleanupTempFiles();
-                
-                // 6. 重启主程序
-                UpdateStatus("启动新版本...", 95);
+                // 5. 重启主程序（备份要留到新版本启动之后，启动失败时才能恢复）
+                UpdateStatus("启动新版本...", 90);
                 RestartProgram();
+                
+                // 6. 清理临时文件
+                UpdateStatus("清理临时文件...", 95);
+                CleanupTempFiles();
                 
                 UpdateStatus("更新完成！", 100);
                 Thread.Sleep(2000);
@@ -191,7 +192,8 @@ namespace _calmetia.Updater
                 Directory.CreateDirectory(tempDir);
             }
 
-            string fileName = Path.GetFileName(_downloadUrl);
+            // 文件名取自地址的路径部分，查询字符串不算
+            string fileName = Path.GetFileName(new Uri(_downloadUrl).AbsolutePath);
             if (string.IsNullOrEmpty(fileName) || !fileName.Contains("."))
             {
                 fileName = "calmetia_update.exe";
