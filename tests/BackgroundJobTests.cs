@@ -1,11 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using _ixlato.Core.Configuration;
 using _ixlato.Core.Interfaces;
 using _ixlato.Core.Managers;
 using _ixlato.Core.Models;
+using _ixlato.Tools.UtilityTools;
 using _ixlato.UI.Forms;
 using Xunit;
 
@@ -84,6 +86,29 @@ namespace ixlato.Tests
                 Environment.SetEnvironmentVariable("USER32_STUB_IDLE_MS", null);
                 UiThread.Run(() => { manager.Dispose(); NotificationManager.Dispose(); });
             }
+
+            // 后台模式：工具窗口中开始监控后关闭窗口，监控继续
+            ConfigureInactivity(InactivityActionExecutor.InactivityActionType.LockScreen, false);
+            ToolExecutionResult result = null;
+            UiThread.Post(() => result = new InactivityTool().Execute());
+            InactivityManagerForm window = null;
+            Assert.True(StubEnvironment.WaitFor(() => (window = UiThread.Run(() => Application.OpenForms.OfType<InactivityManagerForm>().FirstOrDefault())) != null));
+            var monitor = (InactivityManager)typeof(InactivityManagerForm).GetField("_inactivityManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+            try
+            {
+                UiThread.Run(() => ((CheckBox)typeof(InactivityManagerForm).GetField("_backgroundModeCheckBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window)).Checked = true);
+                UiThread.Post(((Button)typeof(InactivityManagerForm).GetField("_startButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window)).PerformClick);
+                Assert.True(DialogDriver<Form>.CloseWindow("成功"));
+                UiThread.Run(() => window.Close());
+                Assert.True(StubEnvironment.WaitFor(() => result != null));
+                Assert.True(UiThread.Run(() => window.IsDisposed));
+                Assert.True(monitor.IsRunning);
+            }
+            finally
+            {
+                UiThread.Run(() => { monitor.Dispose(); NotificationManager.Dispose(); });
+                InactivityConfig.Instance.BackgroundMode = false;
+            }
         }
 
         [Fact]
@@ -114,6 +139,8 @@ namespace ixlato.Tests
                 Assert.Empty(commands);
                 Assert.Equal("设定的关机时间必须晚于当前时间", UiThread.Run(() => driver.Field<Label>("_statusLabel").Text));
 
+                // 有23:00的每日任务时，其他时间的每日任务也按前缀删除
+                Assert.True(new ShutdownAutorunTask(new TimeSpan(23, 0, 0), false).Execute());
                 commands = StubEnvironment.CommandsDuring(() =>
                 {
                     driver.Click("_cancelTaskButton");
@@ -121,6 +148,7 @@ namespace ixlato.Tests
                 });
                 Assert.Equal("shutdown.exe /a", commands[0]);
                 Assert.Contains("schtasks.exe /Delete /TN AutoShutdown_关机_2300 /F", commands);
+                Assert.Contains(commands, c => c.StartsWith("powershell.exe") && c.Contains("AutoShutdown_*"));
             }
             finally
             {
@@ -206,6 +234,12 @@ namespace ixlato.Tests
                 foreach (var name in new[] { "快捷键绑定", "快捷复制粘贴", "无动作时", "自动化任务", "时间同步服务" })
                     Assert.True(services.IsServiceRunning(name), name);
                 Assert.Contains(commands, c => c.StartsWith("schtasks.exe /Create /TN AutoShutdown_关机_2115"));
+
+                // 再次启动无动作服务时，原来的监控先停止
+                var inactivity = services.GetService("无动作时");
+                var first = (InactivityManager)inactivity.GetType().GetField("_inactivityManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(inactivity);
+                Assert.True(UiThread.Run(() => services.StartService("无动作时")).IsSuccess);
+                Assert.False(first.IsRunning);
             }
             finally
             {

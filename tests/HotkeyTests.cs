@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Reflection;
 using System.Windows.Forms;
 using _ixlato.UI.Forms;
 using System.IO;
@@ -7,6 +8,7 @@ using System.Linq;
 using _ixlato.Core.Configuration;
 using _ixlato.Core.Managers;
 using _ixlato.Core.Models;
+using _ixlato.Tools.UtilityTools;
 using Xunit;
 
 namespace ixlato.Tests
@@ -19,6 +21,13 @@ namespace ixlato.Tests
             using (var p = Process.Start(new ProcessStartInfo("xdotool", "key --delay 30 " + keys) { UseShellExecute = false }))
                 p.WaitForExit();
         }
+
+        /// <summary>窗体收到一个按键（像 KeyPreview 的窗体一样先经过窗体的 KeyDown）</summary>
+        private static void KeyDown(Form form, Keys keys) =>
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new KeyEventArgs(keys) });
+
+        private static T Field<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
         [Fact]
         public void TextBindingTypesItsTextOnItsTriggerOnly()
@@ -35,10 +44,49 @@ namespace ixlato.Tests
                     StubEnvironment.WaitFor(() => StubEnvironment.Commands().LastOrDefault()?.StartsWith("SendInput") == true, 5000);
                 });
                 Assert.Equal(new[] { "SendInput hello" }, typed);
+
+                // 后台模式下关闭快捷键窗口，快捷键仍然有效
+                ToolExecutionResult result = null;
+                UiThread.Post(() => result = new HotkeyTool().Execute());
+                HotkeyManagerForm window = null;
+                Assert.True(StubEnvironment.WaitFor(() => (window = UiThread.Run(() => Application.OpenForms.OfType<HotkeyManagerForm>().FirstOrDefault())) != null));
+                UiThread.Run(() =>
+                {
+                    Field<CheckBox>(window, "_enableBackgroundCheckBox").Checked = true;
+                    window.Close();
+                });
+                Assert.True(StubEnvironment.WaitFor(() => result != null));
+                typed = StubEnvironment.CommandsDuring(() =>
+                {
+                    PressKeys("ctrl+alt+t");
+                    StubEnvironment.WaitFor(() => StubEnvironment.Commands().LastOrDefault()?.StartsWith("SendInput") == true, 5000);
+                });
+                Assert.Equal(new[] { "SendInput hello" }, typed);
+
+                // 全部禁用后管理器停用；更新时启用的绑定让它重新启用
+                var manager = GlobalHotkeyManager.Instance;
+                UiThread.Run(() => manager.SetHotkeyBindingEnabled(binding.Id, false));
+                Assert.False(manager.IsEnabled);
+                var enabled = new HotkeyBinding { Id = binding.Id, Name = binding.Name, TriggerKeyCode = 0x54, Modifiers = 2 | 1, BindingType = HotkeyBinding.BindingTypes.TextBinding, TextContent = "hello" };
+                Assert.True(UiThread.Run(() => manager.UpdateHotkeyBinding(enabled)));
+                Assert.True(manager.IsEnabled);
+
+                // 保存失败时（数据文件的位置被目录占着）报告失败
+                File.Delete(AppPaths.HotkeyBindingsFile);
+                Directory.CreateDirectory(AppPaths.HotkeyBindingsFile);
+                try
+                {
+                    Assert.False(UiThread.Run(() => manager.UpdateHotkeyBinding(enabled)));
+                }
+                finally
+                {
+                    Directory.Delete(AppPaths.HotkeyBindingsFile);
+                }
             }
             finally
             {
                 UiThread.Run(() => GlobalHotkeyManager.Instance.RemoveHotkeyBinding(binding.Id));
+                File.Delete(AppPaths.HotkeySettingsFile);
             }
         }
     
@@ -85,6 +133,49 @@ namespace ixlato.Tests
             Assert.Equal(DialogResult.OK, edit.WaitClosed());
             Assert.Equal(0x43, edit.Dialog.HotkeyBinding.TargetKeyCode);
             Assert.Equal(binding.Id, edit.Dialog.HotkeyBinding.Id);
+
+            // 选了预设、切到手动捕获另一个键、再切回预设：目标是下拉框中的预设
+            var mixed = new DialogDriver<HotkeyEditDialog>(() => new HotkeyEditDialog());
+            var preset = UiThread.Run(() =>
+            {
+                mixed.Field<TextBox>("_nameTextBox").Text = "切换";
+                mixed.Field<Button>("_captureTriggerButton").PerformClick();
+                KeyDown(mixed.Dialog, Keys.Control | Keys.F8);
+                mixed.Field<RadioButton>("_presetTargetRadioButton").Checked = true;
+                var combo = mixed.Field<ComboBox>("_presetTargetComboBox");
+                combo.SelectedIndex = 1;
+                mixed.Field<RadioButton>("_manualTargetRadioButton").Checked = true;
+                mixed.Field<Button>("_captureTargetButton").PerformClick();
+                KeyDown(mixed.Dialog, Keys.Control | Keys.Q);
+                mixed.Field<RadioButton>("_presetTargetRadioButton").Checked = true;
+                return (PresetHotkeys.PresetHotkeyItem)combo.SelectedItem;
+            });
+            mixed.Click("_okButton");
+            Assert.Equal(DialogResult.OK, mixed.WaitClosed());
+            Assert.Equal((preset.KeyCode, preset.Modifiers), (mixed.Dialog.HotkeyBinding.TargetKeyCode, mixed.Dialog.HotkeyBinding.TargetModifiers));
+
+            // 按住 Win 键再按字母：捕获的组合带 Win（Win 键的状态来自键盘钩子看到的按键）
+            var hook = new GlobalKeyboardHook();
+            var win = new DialogDriver<HotkeyEditDialog>(() => new HotkeyEditDialog());
+            try
+            {
+                UiThread.Run(hook.InstallHook);
+                using (var p = Process.Start(new ProcessStartInfo("xdotool", "keydown super") { UseShellExecute = false })) p.WaitForExit();
+                var modifiers = typeof(GlobalKeyboardHook).GetMethod("GetCurrentModifiers", BindingFlags.NonPublic | BindingFlags.Static);
+                Assert.True(StubEnvironment.WaitFor(() => ((int)modifiers.Invoke(null, null) & 8) != 0, 5000));
+                UiThread.Run(() =>
+                {
+                    win.Field<Button>("_captureTriggerButton").PerformClick();
+                    KeyDown(win.Dialog, Keys.T);
+                });
+                Assert.Equal(8, UiThread.Run(() => win.Field<int>("_capturedTriggerModifiers")));
+            }
+            finally
+            {
+                using (var p = Process.Start(new ProcessStartInfo("xdotool", "keyup super") { UseShellExecute = false })) p.WaitForExit();
+                UiThread.Run(hook.Dispose);
+                win.Close();
+            }
         }
     }
 }

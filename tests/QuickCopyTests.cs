@@ -12,6 +12,10 @@ namespace ixlato.Tests
 {
     public class QuickCopyTests
     {
+        /// <summary>点在控件中间时，父控件上最上面的是不是它</summary>
+        private static bool OnTop(Control control) =>
+            control.Parent.GetChildAtPoint(new System.Drawing.Point(control.Left + control.Width / 2, control.Top + control.Height / 2)) == control;
+
         /// <summary>另一个界面线程中的文本框（代表别的程序），获得 X 输入焦点</summary>
         private sealed class Receiver : IDisposable
         {
@@ -104,6 +108,9 @@ namespace ixlato.Tests
                 driver.Click("_okButton");
                 Assert.True(DialogDriver<QuickCopyItemEditDialog>.CloseWindow("验证失败"));
                 Assert.True(UiThread.Run(() => driver.Dialog.Visible));
+                // 清除按钮不被快捷键标签盖住，点在它上面的是它自己
+                foreach (var clear in new[] { "_clearCopyKeyButton", "_clearPasteKeyButton" })
+                    Assert.True(UiThread.Run(() => OnTop(driver.Field<Button>(clear))), clear);
                 driver.Close();
 
                 var groupDriver = new DialogDriver<QuickCopyGroupEditDialog>(() => new QuickCopyGroupEditDialog(null, manager));
@@ -112,7 +119,19 @@ namespace ixlato.Tests
                 Assert.True(DialogDriver<QuickCopyGroupEditDialog>.CloseWindow("验证失败"));
                 Assert.True(UiThread.Run(() => groupDriver.Dialog.Visible));
                 Assert.Equal("说明", UiThread.Run(() => groupDriver.Field<TextBox>("_descriptionTextBox").Text));
+                Assert.True(UiThread.Run(() => OnTop(groupDriver.Field<Button>("_clearPasteKeyButton"))));
                 groupDriver.Close();
+
+                // 管理窗口两页的列表都只占按钮面板上面的地方，最后几行不被盖住
+                var window = new DialogDriver<QuickCopyManagerForm>(() => new QuickCopyManagerForm());
+                foreach (var (page, list) in new[] { ("_itemsTabPage", "_itemsListView"), ("_groupsTabPage", "_groupsListView") })
+                    UiThread.Run(() =>
+                    {
+                        var tab = window.Field<TabPage>(page);
+                        ((TabControl)tab.Parent).SelectedTab = tab;
+                        Assert.True(window.Field<ListView>(list).Bottom <= tab.Controls.OfType<Panel>().Single().Top, list);
+                    });
+                window.Close();
             }
             finally
             {

@@ -130,6 +130,14 @@ namespace ixlato.Tests
                 Assert.Same(after.DefaultCollection, after.Collections.Single(c => c.IsDefault));
                 var saved = team.LastModifiedTime;
                 Assert.Equal(saved.AddTicks(-saved.Ticks % TimeSpan.TicksPerSecond), after.DefaultCollection.LastModifiedTime);
+
+                // 名称超过50个字符时提示，对话框不关闭
+                var edit = new DialogDriver<FavoriteCollectionEditDialog>(() => new FavoriteCollectionEditDialog(new string('名', 51), ""));
+                edit.Click("_okButton");
+                Assert.True(DialogDriver<Form>.CloseWindow("提示"));
+                Assert.True(UiThread.Run(() => edit.Dialog.Visible));
+                edit.Close();
+                Assert.Equal(DialogResult.Cancel, edit.Result);
             }
             finally
             {

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using _ixlato.Core.Configuration;
+using _ixlato.Core.Initializers;
 using _ixlato.Core.Managers;
 using _ixlato.Core.Models;
 using _ixlato.Tools.UtilityTools;
@@ -43,6 +46,18 @@ namespace ixlato.Tests
             Assert.True(ThirdPartyToolManager.Instance.UninstallSoftware("tiny-net"));
             Assert.False(Directory.Exists(folder));
             Assert.DoesNotContain("tiny-net", File.ReadAllText(Path.Combine(AppPaths.DataDirectory, "installed_software.json")));
+
+            // 第三方软件管理：子分类的 Id 只列出该分类的软件，空 Id 列出全部
+            ToolManager.Instance.RemoveRootCategory("third-party");
+            ToolInitializer.InitializeAsync().Wait();
+            string[] Listed(string categoryId) => UiThread.Run(() =>
+            {
+                using (var form = new ThirdPartyManagerForm(categoryId))
+                    return ((ListView)typeof(ThirdPartyManagerForm).GetField("_softwareListView", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .GetValue(form)).Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+            });
+            Assert.Equal(new[] { "小网络工具" }, Listed("network"));
+            Assert.Equal(new[] { "小编辑器", "小网络工具" }, Listed(""));
         }
 
         [Fact]
@@ -65,6 +80,14 @@ namespace ixlato.Tests
             try
             {
                 manager.GetInstalledSoftware("tiny-editor").Version = "1.0.0";
+
+                // 新版本的软件包下载失败时，旧版本的文件和记录都留下
+                AppConfig.Instance.SetString("ThirdPartyTools", "CloudSourceUrl", StubEnvironment.ServerUrl + "/catalog/broken.txt");
+                Assert.True(ThirdPartyToolManager.UpdateInstalledSoftwareAsync(new List<string> { "tiny-editor" }).Result);
+                Assert.Equal("1.0.0", manager.GetInstalledSoftware("tiny-editor")?.Version);
+                Assert.True(File.Exists(Path.Combine(AppPaths.ToolsDirectory, "tiny-editor", "TinyEditor.exe")));
+                AppConfig.Instance.SetString("ThirdPartyTools", "CloudSourceUrl", CatalogUrl);
+
                 var updates = ThirdPartyToolManager.CheckInstalledSoftwareUpdateAsync().Result;
                 var detail = Assert.Single(updates.UpdateDetails);
                 Assert.Equal(("tiny-editor", "1.0.0", "1.2.0"), (detail.CategoryId, detail.LocalVersion, detail.CloudVersion));
@@ -146,6 +169,29 @@ namespace ixlato.Tests
         public void DiyEditorEntriesBecomeTheThirdPartyTreeInDiyMode()
         {
             var editor = new DialogDriver<DiyEditorForm>(() => new DiyEditorForm());
+            var software = editor.Field<ListView>("_softwareListView");
+            void AddSoftware(string id, string name, string path)
+            {
+                int count = UiThread.Run(() => software.Items.Count);
+                editor.Click("_addSoftwareButton");
+                UiThread.Run(() =>
+                {
+                    editor.Field<TextBox>("_softwareIdTextBox").Text = id;
+                    editor.Field<TextBox>("_softwareNameTextBox").Text = name;
+                    editor.Field<TextBox>("_softwareExecutablePathTextBox").Text = path;
+                });
+                editor.Click("softwareSaveButton");
+                Assert.True(StubEnvironment.WaitFor(() => UiThread.Run(() => software.Items.Count) == count + 1, 5000));
+            }
+            void DeleteSoftware(string name)
+            {
+                int count = UiThread.Run(() => software.Items.Count);
+                UiThread.Run(() => software.Items.Cast<ListViewItem>().First(i => i.Text == name).Selected = true);
+                editor.Click("_deleteSoftwareButton");
+                Assert.True(DialogDriver<Form>.AnswerWindow("确认删除", DialogResult.Yes));
+                Assert.True(StubEnvironment.WaitFor(() => UiThread.Run(() => software.Items.Count) == count - 1, 5000));
+            }
+            string shared = Path.Combine(AppPaths.DiyDirectory, "shared"), outside = AppPaths.DiyDirectory + "-outside";
             try
             {
                 editor.Click("_addCategoryButton");
@@ -158,19 +204,29 @@ namespace ixlato.Tests
                 var categories = editor.Field<ListView>("_categoryListView");
                 Assert.True(StubEnvironment.WaitFor(() => UiThread.Run(() => categories.Items.Count) == 1, 5000));
                 UiThread.Run(() => categories.Items[0].Selected = true);
-                editor.Click("_addSoftwareButton");
-                UiThread.Run(() =>
-                {
-                    editor.Field<TextBox>("_softwareIdTextBox").Text = "tiny-local";
-                    editor.Field<TextBox>("_softwareNameTextBox").Text = "本地小工具";
-                    editor.Field<TextBox>("_softwareExecutablePathTextBox").Text = "tiny.exe";
-                });
-                editor.Click("softwareSaveButton");
-                Assert.True(StubEnvironment.WaitFor(() => File.Exists(Path.Combine(AppPaths.DiyDirectory, "mytools.json")), 5000));
+                AddSoftware("tiny-local", "本地小工具", "tiny.exe");
+                Assert.True(File.Exists(Path.Combine(AppPaths.DiyDirectory, "mytools.json")));
+
+                // 删除软件：与别的软件共用的子目录只删它自己的文件；DIY 目录外名称以它开头的目录不动
+                Directory.CreateDirectory(shared);
+                Directory.CreateDirectory(outside);
+                foreach (var file in new[] { Path.Combine(shared, "a.exe"), Path.Combine(shared, "b.exe"), Path.Combine(outside, "x.exe") })
+                    File.WriteAllText(file, "");
+                AddSoftware("shared-a", "共用A", "shared/a.exe");
+                AddSoftware("shared-b", "共用B", "shared/b.exe");
+                AddSoftware("outside", "目录外", "../DIY-outside/x.exe");
+                DeleteSoftware("共用A");
+                Assert.False(File.Exists(Path.Combine(shared, "a.exe")));
+                Assert.True(File.Exists(Path.Combine(shared, "b.exe")));
+                DeleteSoftware("目录外");
+                Assert.True(File.Exists(Path.Combine(outside, "x.exe")));
+                DeleteSoftware("共用B");
+                Assert.False(Directory.Exists(shared));
             }
             finally
             {
                 editor.Close();
+                if (Directory.Exists(outside)) Directory.Delete(outside, true);
             }
 
             File.Copy(Environment.GetEnvironmentVariable("STUB_UPDATE_FILE"), Path.Combine(AppPaths.DiyDirectory, "tiny.exe"), true);

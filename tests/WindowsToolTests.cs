@@ -57,7 +57,7 @@ namespace ixlato.Tests
             { "CertificateManagerTool", "certmgr.msc" },
             { "UACSettingsTool", "UserAccountControlSettings.exe" },
             { "WindowsDefenderTool", "ms-settings:windowsdefender" },
-            { "CredentialManagerTool", "control.exe CredUI.dll,CredUIPromptForCredentialsUI" },
+            { "CredentialManagerTool", "control.exe /name Microsoft.CredentialManager" },
             { "DateTimeTool", "control.exe timedate.cpl" },
             { "RegionalSettingsTool", "control.exe intl.cpl" },
             { "PowerOptionsTool", "control.exe powercfg.cpl" },

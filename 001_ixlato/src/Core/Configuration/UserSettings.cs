@@ -182,9 +182,8 @@ namespace _ixlato.Core.Configuration
                 }
             }
             
-            // The state is always saved, including Minimized, and it is reapplied as-is on the
-            // next start.
-            WindowState = form.WindowState;
+            // A minimized window is saved as Normal, so the next start never opens minimized.
+            WindowState = form.WindowState == FormWindowState.Minimized ? FormWindowState.Normal : form.WindowState;
             Save();
         }
     }

@@ -37,14 +37,15 @@ namespace _ixlato.Core.Managers
         public void Initialize()
         {
             // Initialization runs once. If registration throws partway, the flag stays false, and
-            // a second call registers the same services again, which throws because names are
-            // duplicates.
+            // a second call starts over from an empty list, so the services registered before the
+            // failure are not registered twice.
             if (_isInitialized)
                 return;
 
             try
             {
                 // 注册所有后台服务
+                _services.Clear();
                 RegisterServices();
                 
                 // 根据配置启动后台服务
@@ -414,7 +415,8 @@ namespace _ixlato.Core.Managers
         {
             try
             {
-                // 重新创建InactivityManager实例以确保配置已加载
+                // 重新创建InactivityManager实例以确保配置已加载（先停止仍在运行的旧实例）
+                _inactivityManager?.Dispose();
                 _inactivityManager = new InactivityManager();
                 var result = _inactivityManager.StartMonitoring();
                 if (result.IsSuccess)

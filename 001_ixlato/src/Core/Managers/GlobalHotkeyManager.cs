@@ -147,7 +147,7 @@ namespace _ixlato.Core.Managers
             binding.LastModifiedTime = DateTime.Now;
             
             // 保存更改
-            SaveHotkeyBindings();
+            bool saved = SaveHotkeyBindings();
             
             // 如果管理器未启用但有绑定，自动启用
             if (!IsEnabled)
@@ -155,7 +155,7 @@ namespace _ixlato.Core.Managers
                 IsEnabled = true;
             }
             
-            return true;
+            return saved;
         }
         
         /// <summary>
@@ -199,9 +199,15 @@ namespace _ixlato.Core.Managers
             existingBinding.LastModifiedTime = DateTime.Now;
             
             // 保存更改
-            SaveHotkeyBindings();
+            bool saved = SaveHotkeyBindings();
             
-            return true;
+            // 启用的绑定需要管理器启用
+            if (existingBinding.IsEnabled && !IsEnabled)
+            {
+                IsEnabled = true;
+            }
+            
+            return saved;
         }
         
         /// <summary>
@@ -215,7 +221,7 @@ namespace _ixlato.Core.Managers
             _hotkeyBindings.Remove(binding);
             
             // 保存更改
-            SaveHotkeyBindings();
+            bool saved = SaveHotkeyBindings();
             
             // 如果没有启用的绑定了，禁用管理器
             if (!_hotkeyBindings.Any(h => h.IsEnabled))
@@ -223,7 +229,7 @@ namespace _ixlato.Core.Managers
                 IsEnabled = false;
             }
 
-            return true;
+            return saved;
         }
         
         /// <summary>
@@ -238,7 +244,7 @@ namespace _ixlato.Core.Managers
             binding.LastModifiedTime = DateTime.Now;
             
             // 保存更改
-            SaveHotkeyBindings();
+            bool saved = SaveHotkeyBindings();
             
             // 更新管理器状态
             if (enabled && !IsEnabled)
@@ -250,7 +256,7 @@ namespace _ixlato.Core.Managers
                 IsEnabled = false;
             }
 
-            return true;
+            return saved;
         }
         
         /// <summary>
@@ -309,7 +315,7 @@ namespace _ixlato.Core.Managers
                 {
                     var serializer = new XmlSerializer(typeof(List<HotkeyBinding>));
                     
-                    using (FileStream stream = new FileStream(_dataFilePath, FileMode.Open))
+                    using (FileStream stream = new FileStream(_dataFilePath, FileMode.Open, FileAccess.Read))
                     {
                         var bindings = (List<HotkeyBinding>)serializer.Deserialize(stream);
                         // The current list is replaced only after a complete successful
@@ -329,25 +335,26 @@ namespace _ixlato.Core.Managers
         }
         
         /// <summary>
-        /// 保存快捷键绑定
+        /// 保存快捷键绑定，失败时返回false
         /// </summary>
-        private void SaveHotkeyBindings()
+        private bool SaveHotkeyBindings()
         {
             try
             {
                 var serializer = new XmlSerializer(typeof(List<HotkeyBinding>));
                 
                 // FileMode.Create truncates the existing file first. If serialization fails
-                // partway, the file may be left incomplete, and the error is only written to debug
-                // output.
+                // partway, the file may be left incomplete, and the caller is told by false.
                 using (FileStream stream = new FileStream(_dataFilePath, FileMode.Create))
                 {
                     serializer.Serialize(stream, _hotkeyBindings);
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine("保存快捷键绑定失败：" + ex.Message);
+                return false;
             }
         }
         

@@ -669,7 +669,17 @@ namespace _ixlato.Core.Managers
 
                     try
                     {
-                        // 先卸载旧版本
+                        // 旧版本的文件先移到一边，新版本安装失败时再放回去
+                        string oldPath = installedSoftware.InstallPath;
+                        string backupPath = oldPath + ".old";
+                        bool movedAside = !string.IsNullOrEmpty(oldPath) && Directory.Exists(oldPath);
+                        if (movedAside)
+                        {
+                            DownloadManager.DeleteDirectory(backupPath);
+                            Directory.Move(oldPath, backupPath);
+                        }
+
+                        // 先卸载旧版本（文件已移开，这里只移除记录）
                         toolManager.UninstallSoftware(softwareId);
 
                         // 下载并安装新版本
@@ -682,10 +692,15 @@ namespace _ixlato.Core.Managers
 
                         if (success)
                         {
+                            if (movedAside) DownloadManager.DeleteDirectory(backupPath);
                             progress?.Report($"  已更新：{cloudSoftware.Name}");
                         }
                         else
                         {
+                            // 恢复旧版本的文件和记录
+                            if (movedAside) Directory.Move(backupPath, oldPath);
+                            toolManager._installedSoftware[softwareId] = installedSoftware;
+                            toolManager.SaveInstalledSoftware();
                             progress?.Report($"  更新失败：{cloudSoftware.Name}");
                         }
                     }

@@ -52,6 +52,7 @@ namespace _ixlato.Core.Managers
                 Dictionary<string, string> allDescriptions = GetAllServiceDescriptions();
 
                 foreach (ServiceController sc in serviceControllers)
+                using (sc)
                 {
                     WindowsServiceInfo serviceInfo = WindowsServiceInfo.FromServiceController(sc, false);
 

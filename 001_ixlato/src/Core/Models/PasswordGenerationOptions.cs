@@ -114,10 +114,10 @@ namespace _ixlato.Core.Models
             if (ExcludeAmbiguousChars)
             {
                 // 排除容易混淆的字符
-                chars = chars.Replace("{}", "").Replace("[]", "").Replace("()", "");
+                chars = chars.Replace("{", "").Replace("}", "").Replace("[", "").Replace("]", "").Replace("(", "").Replace(")", "");
                 // Backslash, slash, backtick and tilde are not in the built-in set. They can only
                 // come from CustomChars.
-                chars = chars.Replace("<>", "").Replace("|", "").Replace("\\", "");
+                chars = chars.Replace("<", "").Replace(">", "").Replace("|", "").Replace("\\", "");
                 chars = chars.Replace("/", "").Replace("`", "").Replace("~", "");
             }
             

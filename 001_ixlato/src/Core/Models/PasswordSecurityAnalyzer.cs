@@ -127,9 +127,9 @@ namespace _ixlato.Core.Models
             bool hasLower = password.Any(char.IsLower);
             bool hasUpper = password.Any(char.IsUpper);
             bool hasDigit = password.Any(char.IsDigit);
-            // Unlike the counting loop, a CJK letter counts as a letter here, so the same password
-            // can show SpecialCharCount > 0 yet add no 32 to the charset.
-            bool hasSpecial = password.Any(c => !char.IsLetterOrDigit(c));
+            // As in the counting loop, anything that is not upper, lower or a digit (CJK letters
+            // included) counts as special, so the charset is never 0 for a non-empty password.
+            bool hasSpecial = password.Any(c => !char.IsUpper(c) && !char.IsLower(c) && !char.IsDigit(c));
 
             if (hasLower) charsetSize += 26;
             if (hasUpper) charsetSize += 26;
@@ -138,8 +138,8 @@ namespace _ixlato.Core.Models
             // 8 × log2(62) ≈ 47.6 bits.
             if (hasSpecial) charsetSize += 32; // 估算特殊字符数量
 
-            // 信息熵公式 Entropy = log2(字符集大小^密码长度)
-            return Math.Log(Math.Pow(charsetSize, password.Length), 2);
+            // 信息熵公式 Entropy = log2(字符集大小^密码长度) = 密码长度 × log2(字符集大小)，长密码也不会溢出
+            return password.Length * Math.Log(charsetSize, 2);
         }
 
         /// <summary>

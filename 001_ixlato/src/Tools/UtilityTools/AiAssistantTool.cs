@@ -43,16 +43,17 @@ namespace _ixlato.Tools.UtilityTools
             try
             {
                 var mainForm = MainFormManager.GetMainForm();
-                var aiForm = new AiAssistantForm();
-                
-                // 使用ShowDialog确保模态显示
-                if (mainForm != null)
+                using (var aiForm = new AiAssistantForm())
                 {
-                    aiForm.ShowDialog(mainForm);
-                }
-                else
-                {
-                    aiForm.ShowDialog();
+                    // 使用ShowDialog确保模态显示
+                    if (mainForm != null)
+                    {
+                        aiForm.ShowDialog(mainForm);
+                    }
+                    else
+                    {
+                        aiForm.ShowDialog();
+                    }
                 }
                 
                 return ToolExecutionResult.CreateSuccess("AI助手界面已打开");

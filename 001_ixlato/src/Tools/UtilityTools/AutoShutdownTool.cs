@@ -33,12 +33,14 @@ namespace _ixlato.Tools.UtilityTools
             try
             {
                 var mainForm = MainFormManager.GetMainForm();
-                var shutdownForm = new AutoShutdownDialog();
-                
-                // 使用ShowDialog确保模态显示
-                var dialogResult = mainForm != null 
-                    ? shutdownForm.ShowDialog(mainForm)
-                    : shutdownForm.ShowDialog();
+                DialogResult dialogResult;
+                using (var shutdownForm = new AutoShutdownDialog())
+                {
+                    // 使用ShowDialog确保模态显示
+                    dialogResult = mainForm != null 
+                        ? shutdownForm.ShowDialog(mainForm)
+                        : shutdownForm.ShowDialog();
+                }
                 
                 if (dialogResult == DialogResult.OK)
                 {
@@ -348,11 +350,12 @@ namespace _ixlato.Tools.UtilityTools
                     }
                 }
 
-                // 如果没有找到任何任务，尝试更通用的方法
-                if (deletedCount == 0)
+                // 其他时间的每日任务只能按前缀删除，所以总是再用更通用的方法
+                LogManager.LogInfo("尝试删除所有AutoShutdown_开头的任务");
+                var deleteAllResult = DeleteAllAutoShutdownTasks();
+                if (deletedCount == 0 || !deleteAllResult.Success)
                 {
-                    LogManager.LogInfo("常见任务未找到，尝试删除所有AutoShutdown_开头的任务");
-                    return DeleteAllAutoShutdownTasks();
+                    return deleteAllResult;
                 }
 
                 return ToolExecutionResult.CreateSuccess($"已删除 {deletedCount} 个自动关机任务");

@@ -30,16 +30,17 @@ namespace _ixlato.Tools.UtilityTools
             try
             {
                 var mainForm = MainFormManager.GetMainForm();
-                var hwInfoForm = new HardwareInfoForm();
-
-                if (mainForm != null)
+                using (var hwInfoForm = new HardwareInfoForm())
                 {
-                    // Modal with the main form as owner when there is one, otherwise unowned.
-                    hwInfoForm.ShowDialog(mainForm);
-                }
-                else
-                {
-                    hwInfoForm.ShowDialog();
+                    if (mainForm != null)
+                    {
+                        // Modal with the main form as owner when there is one, otherwise unowned.
+                        hwInfoForm.ShowDialog(mainForm);
+                    }
+                    else
+                    {
+                        hwInfoForm.ShowDialog();
+                    }
                 }
 
                 return ToolExecutionResult.CreateSuccess("硬件信息界面已打开");

@@ -33,17 +33,18 @@ namespace _ixlato.Tools.UtilityTools
                 Form parentForm = MainFormManager.GetMainForm();
                 
                 // 创建并显示快捷键管理窗口
-                var hotkeyForm = new HotkeyManagerForm();
-                
-                if (parentForm != null)
+                using (var hotkeyForm = new HotkeyManagerForm())
                 {
-                    // Modal with the main form as owner when available; the call blocks until the
-                    // manager closes.
-                    hotkeyForm.ShowDialog(parentForm);
-                }
-                else
-                {
-                    hotkeyForm.ShowDialog();
+                    if (parentForm != null)
+                    {
+                        // Modal with the main form as owner when available; the call blocks until the
+                        // manager closes.
+                        hotkeyForm.ShowDialog(parentForm);
+                    }
+                    else
+                    {
+                        hotkeyForm.ShowDialog();
+                    }
                 }
                 
                 return ToolExecutionResult.CreateSuccess("快捷键绑定管理界面已打开");

@@ -34,15 +34,16 @@ namespace _ixlato.Tools.UtilityTools
                 Form parentForm = MainFormManager.GetMainForm();
                 
                 // 创建并显示无动作时管理窗口
-                var inactivityForm = new InactivityManagerForm();
-                
-                if (parentForm != null)
+                using (var inactivityForm = new InactivityManagerForm())
                 {
-                    inactivityForm.ShowDialog(parentForm);
-                }
-                else
-                {
-                    inactivityForm.ShowDialog();
+                    if (parentForm != null)
+                    {
+                        inactivityForm.ShowDialog(parentForm);
+                    }
+                    else
+                    {
+                        inactivityForm.ShowDialog();
+                    }
                 }
                 
                 return ToolExecutionResult.CreateSuccess("无动作时管理界面已打开");

@@ -29,17 +29,18 @@ namespace _ixlato.Tools.UtilityTools
             try
             {
                 var mainForm = MainFormManager.GetMainForm();
-                var passwordForm = new PasswordGeneratorForm();
-                
-                // 使用ShowDialog确保模态显示
-                if (mainForm != null)
+                using (var passwordForm = new PasswordGeneratorForm())
                 {
-                    // Modal with the main form as owner when there is one, otherwise unowned.
-                    passwordForm.ShowDialog(mainForm);
-                }
-                else
-                {
-                    passwordForm.ShowDialog();
+                    // 使用ShowDialog确保模态显示
+                    if (mainForm != null)
+                    {
+                        // Modal with the main form as owner when there is one, otherwise unowned.
+                        passwordForm.ShowDialog(mainForm);
+                    }
+                    else
+                    {
+                        passwordForm.ShowDialog();
+                    }
                 }
                 
                 return ToolExecutionResult.CreateSuccess("密码生成器界面已打开");

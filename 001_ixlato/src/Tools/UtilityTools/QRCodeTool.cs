@@ -7,6 +7,7 @@ using _ixlato.Core.Abstract;
 using _ixlato.Core.Models;
 using _ixlato.Core.Managers;
 using _ixlato.UI.Forms;
+using _ixlato.Utils;
 
 namespace _ixlato.Tools.UtilityTools
 {
@@ -62,7 +63,7 @@ namespace _ixlato.Tools.UtilityTools
                         if (iconHandle != IntPtr.Zero)
                         {
                             // 从句柄创建图标
-                            Icon extractedIcon = System.Drawing.Icon.FromHandle(iconHandle);
+                            Icon extractedIcon = IconHelper.FromExtractedHandle(iconHandle);
                             return extractedIcon;
                         }
                     }
@@ -83,15 +84,16 @@ namespace _ixlato.Tools.UtilityTools
             try
             {
                 var mainForm = MainFormManager.GetMainForm();
-                var qrForm = new QRCodeToolForm();
-                
-                if (mainForm != null)
+                using (var qrForm = new QRCodeToolForm())
                 {
-                    qrForm.ShowDialog(mainForm);
-                }
-                else
-                {
-                    qrForm.ShowDialog();
+                    if (mainForm != null)
+                    {
+                        qrForm.ShowDialog(mainForm);
+                    }
+                    else
+                    {
+                        qrForm.ShowDialog();
+                    }
                 }
                 
                 return ToolExecutionResult.CreateSuccess("二维码工具界面已打开");

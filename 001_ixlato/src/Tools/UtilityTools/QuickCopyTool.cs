@@ -26,16 +26,18 @@ namespace _ixlato.Tools.UtilityTools
                 var mainForm = MainFormManager.GetMainForm();
                 
                 // 创建并显示快捷复制管理界面
-                var quickCopyForm = new QuickCopyManagerForm();
-                // Falls back to an unowned modal dialog when no main form is found, so the tool
-                // still opens.
-                if (mainForm != null)
+                using (var quickCopyForm = new QuickCopyManagerForm())
                 {
-                    quickCopyForm.ShowDialog(mainForm);
-                }
-                else
-                {
-                    quickCopyForm.ShowDialog();
+                    // Falls back to an unowned modal dialog when no main form is found, so the tool
+                    // still opens.
+                    if (mainForm != null)
+                    {
+                        quickCopyForm.ShowDialog(mainForm);
+                    }
+                    else
+                    {
+                        quickCopyForm.ShowDialog();
+                    }
                 }
                 
                 return ToolExecutionResult.CreateSuccess("快捷复制粘贴管理界面已打开");

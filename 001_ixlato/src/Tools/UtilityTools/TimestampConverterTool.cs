@@ -27,17 +27,18 @@ namespace _ixlato.Tools.UtilityTools
             try
             {
                 var mainForm = MainFormManager.GetMainForm();
-                var timestampForm = new TimestampConverterForm();
-                
-                // 使用ShowDialog确保模态显示
-                if (mainForm != null)
+                using (var timestampForm = new TimestampConverterForm())
                 {
-                    // When no main form is available the dialog is shown without an owner.
-                    timestampForm.ShowDialog(mainForm);
-                }
-                else
-                {
-                    timestampForm.ShowDialog();
+                    // 使用ShowDialog确保模态显示
+                    if (mainForm != null)
+                    {
+                        // When no main form is available the dialog is shown without an owner.
+                        timestampForm.ShowDialog(mainForm);
+                    }
+                    else
+                    {
+                        timestampForm.ShowDialog();
+                    }
                 }
                 
                 return ToolExecutionResult.CreateSuccess("时间戳转换器界面已打开");

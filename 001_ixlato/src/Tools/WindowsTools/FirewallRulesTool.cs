@@ -53,10 +53,12 @@ namespace _ixlato.Tools.WindowsTools
             // does not reach the caller.
             try
             {
-                var portManagerForm = new FirewallRuleManagerForm();
-                // The dialog is modal to parentForm, so this call returns only after the port
-                // manager window closes.
-                portManagerForm.ShowDialog(parentForm);
+                using (var portManagerForm = new FirewallRuleManagerForm())
+                {
+                    // The dialog is modal to parentForm, so this call returns only after the port
+                    // manager window closes.
+                    portManagerForm.ShowDialog(parentForm);
+                }
             }
             catch (Exception ex)
             {

@@ -117,8 +117,8 @@ namespace _ixlato.Tools.WindowsTools
 
         protected override ToolExecutionResult ExecuteInternal()
         {
-            // First tries the Control Panel helper with this entry string.
-            bool success = ProcessHelper.OpenControlPanelItem("CredUI.dll,CredUIPromptForCredentialsUI");
+            // First opens the Credential Manager page of the Control Panel by its canonical name.
+            bool success = ProcessHelper.OpenControlPanelItem("/name Microsoft.CredentialManager");
 
             // 如果控制面板打开失败，尝试直接打开
             if (!success)
@@ -242,10 +242,12 @@ namespace _ixlato.Tools.WindowsTools
         {
             try
             {
-                var serviceLauncher = new _ixlato.UI.Forms.ServiceQuickLaunchForm();
-                // Modal to parentForm, so control returns only after the quick-start window
-                // closes.
-                serviceLauncher.ShowDialog(parentForm);
+                using (var serviceLauncher = new _ixlato.UI.Forms.ServiceQuickLaunchForm())
+                {
+                    // Modal to parentForm, so control returns only after the quick-start window
+                    // closes.
+                    serviceLauncher.ShowDialog(parentForm);
+                }
             }
             catch (Exception ex)
             {

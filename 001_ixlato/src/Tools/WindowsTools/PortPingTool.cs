@@ -48,10 +48,12 @@ namespace _ixlato.Tools.WindowsTools
             try
             {
                 // 直接打开端口Ping工具窗口
-                var form = new PortPingForm();
-                // Shown modally with no owner, so it blocks this call until the user closes the
-                // window.
-                form.ShowDialog();
+                using (var form = new PortPingForm())
+                {
+                    // Shown modally with no owner, so it blocks this call until the user closes the
+                    // window.
+                    form.ShowDialog();
+                }
                 // Reached only after the window has closed.
                 return ToolExecutionResult.CreateSuccess("已打开IP端口Ping工具");
             }
@@ -70,9 +72,11 @@ namespace _ixlato.Tools.WindowsTools
         {
             try
             {
-                var form = new PortPingForm();
-                // Shown without an owner window, unlike the other extension dialogs.
-                form.ShowDialog();
+                using (var form = new PortPingForm())
+                {
+                    // Shown without an owner window, unlike the other extension dialogs.
+                    form.ShowDialog();
+                }
             }
             catch (Exception ex)
             {

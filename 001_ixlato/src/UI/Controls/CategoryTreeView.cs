@@ -71,6 +71,7 @@ namespace _ixlato.UI.Controls
             // Every path through this method must call EndUpdate exactly once. The success path
             // calls it early so that state restoration works on a painted tree.
             this.BeginUpdate();
+            bool updateEnded = false;
             try
             {
                 this.Nodes.Clear();
@@ -91,6 +92,7 @@ namespace _ixlato.UI.Controls
                 // The tree must be fully rebuilt before saved expansion and selection are
                 // restored, since restoring works against the new nodes.
                 this.EndUpdate();
+                updateEnded = true;
                 
                 // 恢复展开状态
                 UIStateManager.RestoreExpandedState(this);
@@ -100,7 +102,8 @@ namespace _ixlato.UI.Controls
             }
             catch
             {
-                this.EndUpdate();
+                // A failure while restoring the state comes after EndUpdate has already run.
+                if (!updateEnded) this.EndUpdate();
                 throw;
             }
         }

@@ -289,8 +289,10 @@ namespace _ixlato.UI.Forms
 
                 // The form is modal and owned by this window; exceptions from constructing or
                 // showing it are caught below and reported with their message.
-                var chatForm = new AiChatForm(model);
-                chatForm.ShowDialog(this);
+                using (var chatForm = new AiChatForm(model))
+                {
+                    chatForm.ShowDialog(this);
+                }
             }
             catch (Exception ex)
             {
@@ -322,8 +324,10 @@ namespace _ixlato.UI.Forms
                 }
 
                 // Same guard and modal pattern as the chat window, applied to image generation.
-                var imageForm = new AiImageGeneratorForm(model);
-                imageForm.ShowDialog(this);
+                using (var imageForm = new AiImageGeneratorForm(model))
+                {
+                    imageForm.ShowDialog(this);
+                }
             }
             catch (Exception ex)
             {

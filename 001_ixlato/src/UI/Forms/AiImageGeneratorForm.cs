@@ -316,12 +316,9 @@ namespace _ixlato.UI.Forms
                 using (var client = new HttpClient())
                 {
                     var imageBytes = await client.GetByteArrayAsync(imageUrl);
-                    using (var ms = new MemoryStream(imageBytes))
-                    {
-                        // Image.FromStream needs its stream to stay open for the life of the
-                        // image; the stream here is disposed as soon as the assignment ends.
-                        pictureBox.Image = Image.FromStream(ms);
-                    }
+                    // Image.FromStream needs its stream to stay open for the life of the image, so
+                    // the memory stream is left to the image.
+                    pictureBox.Image = Image.FromStream(new MemoryStream(imageBytes));
                 }
             }
             catch

@@ -106,10 +106,9 @@ namespace _ixlato.UI.Forms
             _delayMinutesUpDown.Value = 10;
             // This default overwrites whatever the date picker held, so it must run after
             // InitializeScheduledTab has created the picker.
-            _scheduledDatePicker.Value = DateTime.Today;
-            // The time picker keeps only its time of day when used, so this default means thirty
-            // minutes from now on today's date. Near midnight it wraps to an early time on today,
-            // which lies in the past, while the date picker still shows today.
+            // The date and the time picker both come from thirty minutes from now, so near
+            // midnight the default moves to tomorrow instead of an early time today.
+            _scheduledDatePicker.Value = DateTime.Now.AddMinutes(30).Date;
             _scheduledTimePicker.Value = DateTime.Now.AddMinutes(30);
         }
 

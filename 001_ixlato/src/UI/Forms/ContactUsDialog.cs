@@ -165,18 +165,15 @@ namespace _ixlato.UI.Forms
                 
                 // 保存原始文本和颜色
                 string originalText = button.Text;
-                // These captures are taken before the text changes, but a repeat click within the
-                // window captures "已复制" and the green colour and restores those.
                 Color originalColor = button.BackColor;
                 
-                // 停止并释放之前的计时器
+                // 之前的计时器还没恢复按钮：按钮仍显示"已复制"，只重新计时，由它恢复原始文本和颜色
                 var currentTimer = getTimer();
-                // A second click within the 2000 ms window drops the pending restore timer, so
-                // only the newest timer restores the button.
                 if (currentTimer != null)
                 {
                     currentTimer.Stop();
-                    currentTimer.Dispose();
+                    currentTimer.Start();
+                    return;
                 }
                 
                 // 更改按钮文本和颜色

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using _ixlato.Core.Configuration;
 using _ixlato.Core.Managers;
@@ -148,7 +149,8 @@ namespace _ixlato.UI.Forms
                 if (_selectedCategory != null)
                 {
                     _editCategoryButton.Enabled = true;
-                    _deleteCategoryButton.Enabled = true;
+                    // 后台删除进行中时保持禁用，完成后才重新启用
+                    _deleteCategoryButton.Enabled = !_deleteWorker.IsBusy;
                     _addSoftwareButton.Enabled = true;
                     LoadSoftwareList();
                     LoadCategoryToEdit(_selectedCategory);
@@ -739,8 +741,8 @@ namespace _ixlato.UI.Forms
                     fullFilePath = Path.GetFullPath(fullFilePath);
                     string diyFullPath = Path.GetFullPath(diyBaseDir);
                     
-                    // 确保文件在DIY目录下
-                    if (fullFilePath.StartsWith(diyFullPath, StringComparison.OrdinalIgnoreCase))
+                    // 确保文件在DIY目录下（比较时带上分隔符，同名前缀的兄弟目录不算）
+                    if (fullFilePath.StartsWith(diyFullPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                     {
                         // 检查文件是否存在
                         if (File.Exists(fullFilePath))
@@ -748,10 +750,14 @@ namespace _ixlato.UI.Forms
                             // 获取文件所在目录
                             string fileDir = Path.GetDirectoryName(fullFilePath);
                             
-                            // 如果文件在软件专属的子目录中，删除整个目录
+                            // 如果文件在软件专属的子目录中（没有别的软件的可执行文件在这里），删除整个目录
                             if (!string.IsNullOrEmpty(fileDir) && 
                                 fileDir.StartsWith(diyFullPath, StringComparison.OrdinalIgnoreCase) &&
-                                !fileDir.Equals(diyFullPath, StringComparison.OrdinalIgnoreCase))
+                                !fileDir.Equals(diyFullPath, StringComparison.OrdinalIgnoreCase) &&
+                                !_currentSoftwareList.Any(other => other != software &&
+                                    !string.IsNullOrWhiteSpace(other.ExecutablePath) &&
+                                    string.Equals(Path.GetDirectoryName(Path.GetFullPath(Path.Combine(diyBaseDir,
+                                        other.ExecutablePath.TrimStart('\\', '/')))), fileDir, StringComparison.OrdinalIgnoreCase)))
                             {
                                 // 检查目录是否存在
                                 if (Directory.Exists(fileDir))

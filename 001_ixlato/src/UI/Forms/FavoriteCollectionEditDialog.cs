@@ -134,7 +134,8 @@ namespace _ixlato.UI.Forms
                 Size = new Size(80, 30),
                 Text = "确定",
                 UseVisualStyleBackColor = true,
-                DialogResult = DialogResult.OK,
+                // No DialogResult here: OnOkButtonClick sets OK only after the input passes
+                // validation.
                 Enabled = false
             };
             this._okButton.Click += OnOkButtonClick;

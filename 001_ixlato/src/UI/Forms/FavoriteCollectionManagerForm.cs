@@ -1,10 +1,12 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using _ixlato.Core.Interfaces;
 using _ixlato.Core.Managers;
 using _ixlato.Core.Models;
+using _ixlato.Utils;
 
 namespace _ixlato.UI.Forms
 {
@@ -257,8 +259,9 @@ namespace _ixlato.UI.Forms
 
         private void LoadCollections()
         {
-            // Clearing the list also drops the selection, so the details panel is rebuilt from the
-            // reselected first row, not from the collection the user had picked before.
+            // Clearing the list also drops the selection, so the collection picked before is
+            // remembered and selected again below.
+            var selected = GetSelectedCollection();
             this._collectionListView.Items.Clear();
             
             foreach (var collection in _collectionManager.Collections)
@@ -281,13 +284,15 @@ namespace _ixlato.UI.Forms
                 this._collectionListView.Items.Add(item);
             }
 
-            // 选中第一个
+            // 选中之前选中的收藏夹，没有时选中第一个
             if (this._collectionListView.Items.Count > 0)
             {
-                // Selecting the first row fires SelectedIndexChanged, which fills the details
+                // Selecting a row fires SelectedIndexChanged, which fills the details
                 // panel and sets the button states; with an empty list the panel keeps its
                 // placeholder text and the buttons stay in their disabled start state.
-                this._collectionListView.Items[0].Selected = true;
+                var item = this._collectionListView.Items.Cast<ListViewItem>()
+                    .FirstOrDefault(i => selected != null && ((IFavoriteCollection)i.Tag).Id == selected.Id);
+                (item ?? this._collectionListView.Items[0]).Selected = true;
             }
         }
 
@@ -582,9 +587,7 @@ namespace _ixlato.UI.Forms
                 IntPtr iconHandle = ExtractIcon(IntPtr.Zero, shell32Path, 3); // 索引3是文件夹图标
                 if (iconHandle != IntPtr.Zero)
                 {
-                    // Icon.FromHandle does not take ownership of the native handle, so disposing
-                    // the Icon does not release it.
-                    return Icon.FromHandle(iconHandle);
+                    return IconHelper.FromExtractedHandle(iconHandle);
                 }
             }
             catch

@@ -416,8 +416,9 @@ namespace _ixlato.UI.Forms
                 if (e.Control) modifiers |= MOD_CONTROL;
                 if (e.Alt) modifiers |= MOD_ALT;
                 if (e.Shift) modifiers |= MOD_SHIFT;
-                // MOD_WIN is set only when the pressed key itself is a Win key.
+                // KeyEventArgs has no Win flag, so a held Win key is read from the keyboard state.
                 if (e.KeyCode == Keys.LWin || e.KeyCode == Keys.RWin) modifiers |= MOD_WIN;
+                modifiers |= GlobalKeyboardHook.GetCurrentModifiers() & MOD_WIN;
 
                 // Win键统一使用左Win键的键码
                 int keyCode = (int)e.KeyCode;
@@ -468,7 +469,8 @@ namespace _ixlato.UI.Forms
             if (_textBindingRadioButton.Checked)
             {
                 // Switching mode never clears captured target codes or text, so switching back to
-                // an earlier mode keeps what was entered there.
+                // an earlier mode keeps what was entered there; the preset mode takes its target
+                // from the combo box again.
                 _useTextBinding = true;
                 _usePresetTarget = false;
                 _textContentLabel.Visible = true;
@@ -494,6 +496,9 @@ namespace _ixlato.UI.Forms
                 _captureTargetButton.Visible = false;
                 _statusLabel.Text = "请从下拉框中选择预设快捷键";
                 _statusLabel.ForeColor = Color.Blue;
+                // The target shown in the combo box becomes the target again, replacing a key
+                // captured in manual mode meanwhile.
+                OnPresetTargetComboBoxSelectedIndexChanged(_presetTargetComboBox, EventArgs.Empty);
             }
         }
 

@@ -7,6 +7,7 @@ using _ixlato.Core.Configuration;
 using _ixlato.Core.Models;
 using _ixlato.Core.Managers;
 using _ixlato.UI.Forms;
+using _ixlato.Utils;
 
 namespace _ixlato.UI.Forms
 {
@@ -607,15 +608,9 @@ namespace _ixlato.UI.Forms
 
         #region 清理
 
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                _hotkeyManager?.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-        
+        // The shared hotkey manager is not disposed with this form: it lives for the whole
+        // program, and in background mode it keeps the hotkeys working after the window closes.
+
         /// <summary>
         /// 提取系统键盘图标
         /// </summary>
@@ -631,7 +626,7 @@ namespace _ixlato.UI.Forms
                 
                 if (hIcon != IntPtr.Zero)
                 {
-                    return System.Drawing.Icon.FromHandle(hIcon);
+                    return IconHelper.FromExtractedHandle(hIcon);
                 }
             }
             catch { }

@@ -5,6 +5,7 @@ using System.Drawing;
 using _ixlato.Core.Abstract;
 using _ixlato.Core.Managers;
 using _ixlato.Core.Configuration;
+using _ixlato.Utils;
 
 namespace _ixlato.UI.Forms
 {
@@ -670,8 +671,11 @@ namespace _ixlato.UI.Forms
                     this._statusUpdateTimer.Stop();
                 }
 
-                // 关闭通知管理器
-                _ixlato.Core.Managers.NotificationManager.Dispose();
+                // 关闭通知管理器（后台模式下监控继续，通知也保留）
+                if (!this._backgroundModeCheckBox.Checked)
+                {
+                    _ixlato.Core.Managers.NotificationManager.Dispose();
+                }
             }
             catch (Exception ex)
             {
@@ -788,7 +792,17 @@ namespace _ixlato.UI.Forms
                     // assigning them.
                     this._statusUpdateTimer?.Stop();
                     this._statusUpdateTimer?.Dispose();
-                    this._inactivityManager?.Dispose();
+                    // In background mode a running monitor outlives the form: only the form's
+                    // handlers are removed. Otherwise the manager is disposed with the form.
+                    if (this._backgroundModeCheckBox?.Checked == true && this._inactivityManager?.IsRunning == true)
+                    {
+                        this._inactivityManager.StatusChanged -= OnStatusChanged;
+                        this._inactivityManager.ActionExecuted -= OnActionExecuted;
+                    }
+                    else
+                    {
+                        this._inactivityManager?.Dispose();
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -813,8 +827,7 @@ namespace _ixlato.UI.Forms
                 IntPtr hIcon = ExtractIcon(IntPtr.Zero, shell32Path, 47);
                 if (hIcon != IntPtr.Zero)
                 {
-                    // Icon.FromHandle does not take ownership of hIcon.
-                    return Icon.FromHandle(hIcon);
+                    return IconHelper.FromExtractedHandle(hIcon);
                 }
             }
             catch

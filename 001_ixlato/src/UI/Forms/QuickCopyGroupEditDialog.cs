@@ -101,15 +101,15 @@ namespace _ixlato.UI.Forms
             { 
                 Text = "点击按钮开始捕获", 
                 Location = new System.Drawing.Point(110, yPos), 
-                Size = new System.Drawing.Size(250, 23), 
+                Size = new System.Drawing.Size(180, 23), 
                 BorderStyle = BorderStyle.FixedSingle,
                 BackColor = System.Drawing.Color.White,
                 TextAlign = System.Drawing.ContentAlignment.MiddleLeft
             };
             _capturePasteKeyButton = new Button { Text = "捕获", Location = new System.Drawing.Point(370, yPos - 2), Size = new System.Drawing.Size(90, 27) };
             var clearPasteKeyButton = new Button { Text = "清除", Location = new System.Drawing.Point(300, yPos - 2), Size = new System.Drawing.Size(60, 27) };
-            // The Clear button is placed left of Capture (x 300 vs 370) but is added to Controls
-            // after the label.
+            // The Clear button is placed left of Capture (x 300 vs 370); the key label ends at
+            // x 290, so the label added before it does not cover it.
             _clearPasteKeyButton = clearPasteKeyButton;
             yPos += 40;
             
@@ -254,10 +254,10 @@ namespace _ixlato.UI.Forms
                 if (e.Control) modifiers |= 2; // MOD_CONTROL
                 if (e.Alt) modifiers |= 1;     // MOD_ALT
                 if (e.Shift) modifiers |= 4;   // MOD_SHIFT
-                // The Win flag is set only when the Win key itself is the pressed key.
-                // KeyEventArgs has no Win modifier property, so Win held with another key is not
-                // recorded.
+                // KeyEventArgs has no Win modifier property, so a Win key held with another key is
+                // read from the keyboard state.
                 if (e.KeyCode == Keys.LWin || e.KeyCode == Keys.RWin) modifiers |= 8; // MOD_WIN
+                modifiers |= GlobalKeyboardHook.GetCurrentModifiers() & 8;
                 
                 // 获取按键码
                 int keyCode = (int)e.KeyCode;

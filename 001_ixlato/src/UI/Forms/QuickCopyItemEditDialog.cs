@@ -107,11 +107,11 @@ namespace _ixlato.UI.Forms {
             };
 
             // These labels only display the shortcut; the real values live in the _captured*
-            // fields.
+            // fields. They end before the Clear buttons at x 300 so they never cover them.
             _copyKeyLabel = new Label() {
                 Text = "点击按钮开始捕获",
                 Location = new System.Drawing.Point(110, y),
-                Size = new System.Drawing.Size(250, 23),
+                Size = new System.Drawing.Size(180, 23),
                 BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle,
                 BackColor = System.Drawing.Color.White,
                 TextAlign = System.Drawing.ContentAlignment.MiddleLeft
@@ -141,7 +141,7 @@ namespace _ixlato.UI.Forms {
             _pasteKeyLabel = new Label() {
                 Text = "点击按钮开始捕获",
                 Location = new System.Drawing.Point(110, y),
-                Size = new System.Drawing.Size(250, 23),
+                Size = new System.Drawing.Size(180, 23),
                 BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle,
                 BackColor = System.Drawing.Color.White,
                 TextAlign = System.Drawing.ContentAlignment.MiddleLeft
@@ -401,9 +401,10 @@ namespace _ixlato.UI.Forms {
                 if (e.Control) modifiers |= 0x0002; // MOD_CONTROL
                 if (e.Alt) modifiers |= 0x0001;     // MOD_ALT
                 if (e.Shift) modifiers |= 0x0004;   // MOD_SHIFT
-                // The Windows key is not exposed as a KeyEventArgs flag, so its bit is set only
-                // when the Win key itself is the key being pressed.
+                // The Windows key is not exposed as a KeyEventArgs flag, so a held Win key is read
+                // from the keyboard state.
                 if (e.KeyCode == System.Windows.Forms.Keys.LWin || e.KeyCode == System.Windows.Forms.Keys.RWin) modifiers |= 0x0008; // MOD_WIN
+                modifiers |= GlobalKeyboardHook.GetCurrentModifiers() & 0x0008;
 
                 // 处理按键码
                 int keyCode = (int)e.KeyCode;

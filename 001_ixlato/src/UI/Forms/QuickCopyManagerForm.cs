@@ -209,8 +209,8 @@ namespace _ixlato.UI.Forms {
                 Anchor = AnchorStyles.Bottom | AnchorStyles.Left
             };
 
-            // Dock order depends on z-order: the panel is added before the fill-docked list so the
-            // list fills only the space the panel leaves.
+            // Dock order depends on z-order: the fill-docked list is brought to the front below, so
+            // it fills only the space the panel leaves.
             buttonPanel.Controls.AddRange(new Control[] { _addItemButton, _editItemButton, _deleteItemButton });
 
             // 先添加按钮面板，再添加列表视图
@@ -219,9 +219,10 @@ namespace _ixlato.UI.Forms {
             
             // 设置列表视图填充剩余空间
             _itemsListView.Dock = DockStyle.Fill;
-            // Adding the list after the panel makes it the front control, which in WinForms is
-            // docked last and therefore takes the remaining area.
+            // WinForms docks the back control first, so the Fill list is brought to the front to be
+            // docked last and take only the area the bottom panel leaves.
             _itemsTabPage.Controls.Add(_itemsListView);
+            _itemsListView.BringToFront();
             
             // ResumeLayout(false) only ends suspension; the form's own ResumeLayout later performs
             // the actual layout pass.
@@ -294,8 +295,9 @@ namespace _ixlato.UI.Forms {
             
             // 设置列表视图填充剩余空间
             _groupsListView.Dock = DockStyle.Fill;
-            // The list is added last so Fill takes whatever space the bottom panel leaves.
+            // Brought to the front so Fill takes whatever space the bottom panel leaves.
             _groupsTabPage.Controls.Add(_groupsListView);
+            _groupsListView.BringToFront();
             
             _groupsTabPage.ResumeLayout(false);
             _tabControl.TabPages.Add(_groupsTabPage);

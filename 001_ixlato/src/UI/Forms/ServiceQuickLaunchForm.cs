@@ -89,14 +89,16 @@ namespace _ixlato.UI.Forms
                 // 显示服务列表
                 DisplayServices(_allServices);
                 UpdateStatus($"已加载 {_allServices.Count} 个系统服务");
+                this.Visible = true;
+                this.Activate();
             }
             catch (Exception ex)
             {
                 UpdateStatus($"加载服务列表失败: {ex.Message}");
                 MessageBox.Show(parentForm, $"加载服务列表失败:\n\n{ex.Message}", "错误", 
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
-                // A failed first load closes the window, because the form has nothing useful to
-                // show without a service list.
+                // A failed first load closes the window instead of showing it again, because the
+                // form has nothing useful to show without a service list.
                 this.Close();
             }
             finally
@@ -104,8 +106,6 @@ namespace _ixlato.UI.Forms
                 // The finally block always removes the shared loading form, even when loading
                 // threw.
                 LoadingForm.HideLoading();
-                this.Visible = true;
-                this.Activate();
             }
         }
 
@@ -440,30 +440,25 @@ namespace _ixlato.UI.Forms
             _startButton.Enabled = false;
             UpdateStatus($"正在启动服务 '{service.DisplayName}'...");
 
-            await Task.Run(() =>
+            var result = await Task.Run(() => _serviceManager.StartService(service.ServiceName));
+            // The form may have been closed and disposed while the service call ran.
+            if (IsDisposed) return;
+
+            if (result.Success)
             {
-                var result = _serviceManager.StartService(service.ServiceName);
-                // The service call blocks on the worker thread. Invoke marshals the result back to
-                // the UI thread, where the message box, status label and list item may be touched.
-                this.Invoke(new Action(() =>
-                {
-                    if (result.Success)
-                    {
-                        UpdateStatus(result.Message);
-                        MessageBox.Show(this, result.Message, "成功", 
-                            MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    }
-                    else
-                    {
-                        UpdateStatus($"启动失败: {result.Message}");
-                        MessageBox.Show(this, result.Message, "失败", 
-                            MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    }
-                    // Refreshing the row re-reads the service and recomputes all three action
-                    // buttons. This is what re-enables the button disabled at the start.
-                    RefreshSelectedService();
-                }));
-            });
+                UpdateStatus(result.Message);
+                MessageBox.Show(this, result.Message, "成功", 
+                    MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            else
+            {
+                UpdateStatus($"启动失败: {result.Message}");
+                MessageBox.Show(this, result.Message, "失败", 
+                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+            // Refreshing the row re-reads the service and recomputes all three action
+            // buttons. This is what re-enables the button disabled at the start.
+            RefreshSelectedService();
         }
 
         /// <summary>
@@ -485,26 +480,23 @@ namespace _ixlato.UI.Forms
             _stopButton.Enabled = false;
             UpdateStatus($"正在停止服务 '{service.DisplayName}'...");
 
-            await Task.Run(() =>
+            var result = await Task.Run(() => _serviceManager.StopService(service.ServiceName));
+            // The form may have been closed and disposed while the service call ran.
+            if (IsDisposed) return;
+
+            if (result.Success)
             {
-                var result = _serviceManager.StopService(service.ServiceName);
-                this.Invoke(new Action(() =>
-                {
-                    if (result.Success)
-                    {
-                        UpdateStatus(result.Message);
-                        MessageBox.Show(this, result.Message, "成功", 
-                            MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    }
-                    else
-                    {
-                        UpdateStatus($"停止失败: {result.Message}");
-                        MessageBox.Show(this, result.Message, "失败", 
-                            MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    }
-                    RefreshSelectedService();
-                }));
-            });
+                UpdateStatus(result.Message);
+                MessageBox.Show(this, result.Message, "成功", 
+                    MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            else
+            {
+                UpdateStatus($"停止失败: {result.Message}");
+                MessageBox.Show(this, result.Message, "失败", 
+                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+            RefreshSelectedService();
         }
 
         /// <summary>
@@ -524,26 +516,23 @@ namespace _ixlato.UI.Forms
             _restartButton.Enabled = false;
             UpdateStatus($"正在重启服务 '{service.DisplayName}'...");
 
-            await Task.Run(() =>
+            var result = await Task.Run(() => _serviceManager.RestartService(service.ServiceName));
+            // The form may have been closed and disposed while the service call ran.
+            if (IsDisposed) return;
+
+            if (result.Success)
             {
-                var result = _serviceManager.RestartService(service.ServiceName);
-                this.Invoke(new Action(() =>
-                {
-                    if (result.Success)
-                    {
-                        UpdateStatus(result.Message);
-                        MessageBox.Show(this, result.Message, "成功",
-                            MessageBoxButtons.OK, MessageBoxIcon.Information);
-                    }
-                    else
-                    {
-                        UpdateStatus($"重启失败: {result.Message}");
-                        MessageBox.Show(this, result.Message, "失败",
-                            MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    }
-                    RefreshSelectedService();
-                }));
-            });
+                UpdateStatus(result.Message);
+                MessageBox.Show(this, result.Message, "成功",
+                    MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            else
+            {
+                UpdateStatus($"重启失败: {result.Message}");
+                MessageBox.Show(this, result.Message, "失败",
+                    MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
+            RefreshSelectedService();
         }
 
         #endregion

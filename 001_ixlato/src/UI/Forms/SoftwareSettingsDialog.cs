@@ -768,8 +768,10 @@ namespace _ixlato.UI.Forms
             try
             {
                 // A modal child form. The dialog waits here until the editor closes.
-                var editor = new DiyEditorForm();
-                editor.ShowDialog(this);
+                using (var editor = new DiyEditorForm())
+                {
+                    editor.ShowDialog(this);
+                }
             }
             catch (Exception ex)
             {

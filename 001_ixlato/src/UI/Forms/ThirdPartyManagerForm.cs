@@ -228,9 +228,13 @@ namespace _ixlato.UI.Forms
         /// </summary>
         private void CollectSoftwareFromCategory(Core.Interfaces.ICategory category)
         {
-            // 检查是否需要过滤分类
+            // 检查是否需要过滤分类：其他分类只在子分类中继续查找
             if (!string.IsNullOrEmpty(_categoryId) && category.Id != _categoryId)
             {
+                foreach (var subCategory in category.SubCategories)
+                {
+                    CollectSoftwareFromCategory(subCategory);
+                }
                 return;
             }
 
@@ -242,7 +246,7 @@ namespace _ixlato.UI.Forms
                     var software = thirdPartyTool.GetSoftware();
                     // When a category filter is set, the software itself must also carry that
                     // category id; with no filter, every third-party tool in the subtree is kept.
-                    if (software != null && (_categoryId == null || software.CategoryId == _categoryId))
+                    if (software != null && (string.IsNullOrEmpty(_categoryId) || software.CategoryId == _categoryId))
                     {
                         _softwareList.Add(software);
                     }

@@ -504,10 +504,18 @@ namespace _ixlato.UI.Forms
             {
                 // Progress<string> was constructed on the worker thread, which has no WinForms
                 // synchronization context, so the callback runs on a pool thread; ReportProgress
-                // marshals the message back to the UI thread through the BackgroundWorker.
+                // marshals the message back to the UI thread through the BackgroundWorker. A
+                // callback that runs after the worker has completed can no longer report, and its
+                // message is dropped.
                 var progress = new Progress<string>(msg =>
                 {
-                    _syncWorker.ReportProgress(0, msg);
+                    try
+                    {
+                        _syncWorker.ReportProgress(0, msg);
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
                 });
 
                 bool success = false;

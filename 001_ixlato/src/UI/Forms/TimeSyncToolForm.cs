@@ -255,8 +255,10 @@ namespace _ixlato.UI.Forms
             var settings = _timeSyncManager.GetSettings();
             if (!string.IsNullOrWhiteSpace(settings.SelectedServerId))
             {
-                // An Id not present in the list leaves the default selection.
+                // An Id not present in the list clears the selection, so the first server is
+                // selected again.
                 _serverComboBox.SelectedValue = settings.SelectedServerId;
+                if (_serverComboBox.SelectedIndex < 0 && _serverComboBox.Items.Count > 0) _serverComboBox.SelectedIndex = 0;
             }
 
             _customServerCheckBox.Checked = settings.UseCustomServer;

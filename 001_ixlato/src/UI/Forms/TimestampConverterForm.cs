@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using _ixlato.Core.Abstract;
+using _ixlato.Utils;
 
 namespace _ixlato.UI.Forms
 {
@@ -889,8 +890,7 @@ namespace _ixlato.UI.Forms
                 IntPtr hIcon = ExtractIcon(IntPtr.Zero, shell32Path, 24);
                 if (hIcon != IntPtr.Zero)
                 {
-                    // Icon.FromHandle wraps the native handle without taking ownership of it.
-                    return Icon.FromHandle(hIcon);
+                    return IconHelper.FromExtractedHandle(hIcon);
                 }
             }
             catch

@@ -233,6 +233,8 @@ namespace _ixlato.UI.Forms
             }
 
             UpdateStatusLabel();
+            // The rebuilt rows start unticked, so OK follows the ticks that are left.
+            _okButton.Enabled = _toolsListView.CheckedItems.Count > 0;
         }
 
         /// <summary>

@@ -277,6 +277,7 @@ namespace _ixlato.UI.Forms
             {
                 _statusLabel.Text = "检查更新失败：" + ex.Message;
                 _latestVersionLabel.Text = "最新版本：检查失败";
+                _latestVersionLabel.ForeColor = SystemColors.ControlText;
             }
             else if (e.Result is UpdateInfo updateInfo)
             {
@@ -284,8 +285,7 @@ namespace _ixlato.UI.Forms
                 {
                     _statusLabel.Text = "发现新版本！";
                     _latestVersionLabel.Text = "最新版本：" + updateInfo.LatestVersion.ToString();
-                    // This colour persists into later checks, since no branch resets it to the
-                    // default.
+                    // Each outcome sets its own colour, so a later failed check does not stay green.
                     _latestVersionLabel.ForeColor = Color.Green;
 
                     if (updateInfo.FileSize > 0)
@@ -321,6 +321,12 @@ namespace _ixlato.UI.Forms
             try
             {
                 string downloadUrl = e.Argument as string;
+                // 用户已确认取消更新时不再启动更新器
+                if (_downloadWorker.CancellationPending)
+                {
+                    e.Cancel = true;
+                    return;
+                }
                 bool success = UpdateManager.Instance.StartUpdater(downloadUrl);
                 e.Result = success;
             }
@@ -352,6 +358,13 @@ namespace _ixlato.UI.Forms
             // Re-enabled whatever the outcome, so a failed start can be retried without checking
             // again.
             _downloadButton.Enabled = true;
+
+            // 取消的更新没有结果，也不退出程序
+            if (e.Cancelled)
+            {
+                _statusLabel.Text = "已取消更新";
+                return;
+            }
 
             if (e.Result is Exception ex)
             {
@@ -424,13 +437,14 @@ namespace _ixlato.UI.Forms
             // 取消工作线程
             if (_checkWorker.IsBusy)
             {
-                // CancelAsync only sets a flag; the DoWork handlers never check it, so the running
+                // CancelAsync only sets a flag; the check's DoWork never reads it, so the running
                 // call still finishes and its completed handler may run after closing.
                 _checkWorker.CancelAsync();
             }
 
             if (_downloadWorker.IsBusy)
             {
+                // DoWork reads this flag before it starts the updater
                 _downloadWorker.CancelAsync();
             }
 

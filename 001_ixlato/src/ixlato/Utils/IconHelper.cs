@@ -24,6 +24,22 @@ namespace _ixlato.Utils
             string lpszExeFileName,
             int nIconIndex);
 
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
+        /// <summary>
+        /// 从ExtractIcon返回的句柄创建图标：Icon.FromHandle不拥有句柄，所以复制图标后销毁该句柄
+        /// </summary>
+        public static Icon FromExtractedHandle(IntPtr hIcon)
+        {
+            using (var icon = Icon.FromHandle(hIcon))
+            {
+                var copy = (Icon)icon.Clone();
+                DestroyIcon(hIcon);
+                return copy;
+            }
+        }
+
         /// <summary>
         /// 加载AI助手专用图标
         /// 尝试从应用程序目录加载logo.ico，如果不存在则尝试从系统图标文件加载
@@ -59,9 +75,7 @@ namespace _ixlato.Utils
                         IntPtr hIcon = ExtractIcon(IntPtr.Zero, systemIconPath, index);
                         if (hIcon != IntPtr.Zero)
                         {
-                            // Icon.FromHandle does not take ownership of the handle, so disposing
-                            // the Icon does not free the handle that ExtractIcon returned.
-                            return Icon.FromHandle(hIcon);
+                            return FromExtractedHandle(hIcon);
                         }
                     }
                 }

@@ -864,6 +864,10 @@ namespace _ixlato.UI.Controls
                     _executeButton.Enabled = true;
                     _executeButton.Text = "执行工具";
                 }
+                else
+                {
+                    _executeButton.Text = "工具不可用";
+                }
             }
         }
 

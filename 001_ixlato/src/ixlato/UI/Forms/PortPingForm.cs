@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using _ixlato.Utils;
 
 namespace _ixlato.UI.Forms
 {
@@ -523,6 +524,9 @@ topMostTimer.Start();
         /// </summary>
         private async Task PerformSinglePing()
         {
+            // Stop and closing the form cancel this token; a result that arrives after that is
+            // dropped instead of being shown on a stopped run or a disposed form.
+            var token = _cancellationTokenSource.Token;
             try
             {
                 var target = _ipTextBox.Text.Trim();
@@ -543,6 +547,7 @@ topMostTimer.Start();
                 {
                     result = await _pingEngine.PingAsync(target, timeout);
                 }
+                if (token.IsCancellationRequested) return;
                 
                 // 在UI线程中更新界面
                 this.Invoke(new Action(() =>
@@ -562,6 +567,7 @@ topMostTimer.Start();
             }
             catch (Exception ex)
             {
+                if (token.IsCancellationRequested) return;
                 // 在UI线程中处理错误
                 this.Invoke(new Action(() =>
                 {
@@ -912,7 +918,7 @@ topMostTimer.Start();
                 // falls through to the default icon.
                 if (hIcon != IntPtr.Zero)
                 {
-                    return Icon.FromHandle(hIcon);
+                    return IconHelper.FromExtractedHandle(hIcon);
                 }
             }
             catch
