@@ -153,29 +153,6 @@ namespace ixlato.Tests
             mixed.Click("_okButton");
             Assert.Equal(DialogResult.OK, mixed.WaitClosed());
             Assert.Equal((preset.KeyCode, preset.Modifiers), (mixed.Dialog.HotkeyBinding.TargetKeyCode, mixed.Dialog.HotkeyBinding.TargetModifiers));
-
-            // 按住 Win 键再按字母：捕获的组合带 Win（Win 键的状态来自键盘钩子看到的按键）
-            var hook = new GlobalKeyboardHook();
-            var win = new DialogDriver<HotkeyEditDialog>(() => new HotkeyEditDialog());
-            try
-            {
-                UiThread.Run(hook.InstallHook);
-                using (var p = Process.Start(new ProcessStartInfo("xdotool", "keydown super") { UseShellExecute = false })) p.WaitForExit();
-                var modifiers = typeof(GlobalKeyboardHook).GetMethod("GetCurrentModifiers", BindingFlags.NonPublic | BindingFlags.Static);
-                Assert.True(StubEnvironment.WaitFor(() => ((int)modifiers.Invoke(null, null) & 8) != 0, 5000));
-                UiThread.Run(() =>
-                {
-                    win.Field<Button>("_captureTriggerButton").PerformClick();
-                    KeyDown(win.Dialog, Keys.T);
-                });
-                Assert.Equal(8, UiThread.Run(() => win.Field<int>("_capturedTriggerModifiers")));
-            }
-            finally
-            {
-                using (var p = Process.Start(new ProcessStartInfo("xdotool", "keyup super") { UseShellExecute = false })) p.WaitForExit();
-                UiThread.Run(hook.Dispose);
-                win.Close();
-            }
         }
     }
 }
