@@ -228,24 +228,15 @@ namespace _ixlato.UI.Forms
         /// </summary>
         private void CollectSoftwareFromCategory(Core.Interfaces.ICategory category)
         {
-            // 检查是否需要过滤分类：其他分类只在子分类中继续查找
-            if (!string.IsNullOrEmpty(_categoryId) && category.Id != _categoryId)
-            {
-                foreach (var subCategory in category.SubCategories)
-                {
-                    CollectSoftwareFromCategory(subCategory);
-                }
-                return;
-            }
-
             // 收集当前分类的工具
             foreach (var tool in category.Tools)
             {
                 if (tool is Tools.UtilityTools.ThirdPartyTool thirdPartyTool)
                 {
                     var software = thirdPartyTool.GetSoftware();
-                    // When a category filter is set, the software itself must also carry that
-                    // category id; with no filter, every third-party tool in the subtree is kept.
+                    // This is the category filter: with one set, only software carrying that
+                    // category id is kept, wherever the walk finds it; with no filter, every
+                    // third-party tool in the subtree is kept.
                     if (software != null && (string.IsNullOrEmpty(_categoryId) || software.CategoryId == _categoryId))
                     {
                         _softwareList.Add(software);
