@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using _ixlato.Core.Configuration;
 using _ixlato.Core.Interfaces;
@@ -93,11 +92,11 @@ namespace ixlato.Tests
             UiThread.Post(() => result = new InactivityTool().Execute());
             InactivityManagerForm window = null;
             Assert.True(StubEnvironment.WaitFor(() => (window = UiThread.Run(() => Application.OpenForms.OfType<InactivityManagerForm>().FirstOrDefault())) != null));
-            var monitor = (InactivityManager)typeof(InactivityManagerForm).GetField("_inactivityManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+            var monitor = PrivateField.Get<InactivityManager>(window, "_inactivityManager");
             try
             {
-                UiThread.Run(() => ((CheckBox)typeof(InactivityManagerForm).GetField("_backgroundModeCheckBox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window)).Checked = true);
-                UiThread.Post(((Button)typeof(InactivityManagerForm).GetField("_startButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window)).PerformClick);
+                UiThread.Run(() => PrivateField.Get<CheckBox>(window, "_backgroundModeCheckBox").Checked = true);
+                UiThread.Post(PrivateField.Get<Button>(window, "_startButton").PerformClick);
                 Assert.True(DialogDriver<Form>.CloseWindow("成功"));
                 UiThread.Run(() => window.Close());
                 Assert.True(StubEnvironment.WaitFor(() => result != null));
@@ -237,7 +236,7 @@ namespace ixlato.Tests
 
                 // 再次启动无动作服务时，原来的监控先停止
                 var inactivity = services.GetService("无动作时");
-                var first = (InactivityManager)inactivity.GetType().GetField("_inactivityManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(inactivity);
+                var first = PrivateField.Get<InactivityManager>(inactivity, "_inactivityManager");
                 Assert.True(UiThread.Run(() => services.StartService("无动作时")).IsSuccess);
                 Assert.False(first.IsRunning);
             }

@@ -6,6 +6,15 @@ using System.Windows.Forms;
 namespace ixlato.Tests
 {
     /// <summary>
+    /// 读取对象的私有字段（控件、管理器）。
+    /// </summary>
+    static class PrivateField
+    {
+        public static T Get<T>(object owner, string name) =>
+            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+    }
+
+    /// <summary>
     /// 在界面线程上以模态方式打开对话框，点按钮，关闭弹出的消息框。
     /// </summary>
     class DialogDriver<T> where T : Form
@@ -28,8 +37,7 @@ namespace ixlato.Tests
         }
 
         /// <summary>私有字段（控件）</summary>
-        public TControl Field<TControl>(string name) =>
-            (TControl)typeof(T).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Dialog);
+        public TControl Field<TControl>(string name) => PrivateField.Get<TControl>(Dialog, name);
 
         /// <summary>点击按钮（字段名或按钮文字；不等待它弹出的消息框）</summary>
         public void Click(string buttonFieldOrText)

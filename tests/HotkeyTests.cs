@@ -26,8 +26,6 @@ namespace ixlato.Tests
         private static void KeyDown(Form form, Keys keys) =>
             typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new KeyEventArgs(keys) });
 
-        private static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
         [Fact]
         public void TextBindingTypesItsTextOnItsTriggerOnly()
@@ -52,7 +50,7 @@ namespace ixlato.Tests
                 Assert.True(StubEnvironment.WaitFor(() => (window = UiThread.Run(() => Application.OpenForms.OfType<HotkeyManagerForm>().FirstOrDefault())) != null));
                 UiThread.Run(() =>
                 {
-                    Field<CheckBox>(window, "_enableBackgroundCheckBox").Checked = true;
+                    PrivateField.Get<CheckBox>(window, "_enableBackgroundCheckBox").Checked = true;
                     window.Close();
                 });
                 Assert.True(StubEnvironment.WaitFor(() => result != null));

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using _ixlato;
@@ -18,8 +17,7 @@ namespace ixlato.Tests
 {
     public class StartTests
     {
-        private static T Field<T>(object owner, string name) =>
-            (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        private static T Field<T>(object owner, string name) => PrivateField.Get<T>(owner, name);
 
         /// <summary>像 Program.StartAsync 一样：先加载工具，再创建主窗口</summary>
         private static Form1 StartMainWindow()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using _ixlato.Core.Configuration;
 using _ixlato.Core.Initializers;
@@ -53,8 +52,7 @@ namespace ixlato.Tests
             string[] Listed(string categoryId) => UiThread.Run(() =>
             {
                 using (var form = new ThirdPartyManagerForm(categoryId))
-                    return ((ListView)typeof(ThirdPartyManagerForm).GetField("_softwareListView", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .GetValue(form)).Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                    return PrivateField.Get<ListView>(form, "_softwareListView").Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
             });
             Assert.Equal(new[] { "小网络工具" }, Listed("network"));
             Assert.Equal(new[] { "小编辑器", "小网络工具" }, Listed(""));
