@@ -22,9 +22,11 @@ namespace ixlato.Tests
             Assert.False(ProcessHelper.StartWindowsTool("no-such-tool.exe", ""));
             Assert.False(ProcessHelper.SafeStartProcess("no-such-tool.exe", "", "", true));
 
+            // 等本次启动记下的命令（日志中可能已有别的测试留下的同名命令）
+            int before = StubEnvironment.Commands().Length;
             Assert.True(ProcessHelper.SafeStartProcess("ms-settings:", "windowsupdate"));
             Assert.True(StubEnvironment.WaitFor(() =>
-                Array.IndexOf(StubEnvironment.Commands(), "ms-settings:windowsupdate") >= 0));
+                Array.IndexOf(StubEnvironment.Commands(), "ms-settings:windowsupdate", before) >= 0));
         }
 
         [Fact]
