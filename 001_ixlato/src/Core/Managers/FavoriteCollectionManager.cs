@@ -475,6 +475,8 @@ namespace _ixlato.Core.Managers
             catch (Exception ex)
             {
                 Debug.WriteLine("加载收藏夹集合配置失败：" + ex.Message);
+                // 读不了的文件另存一份，之后的保存不会毁掉其中的收藏夹
+                try { File.Copy(_configFilePath, _configFilePath + ".bak", true); } catch { }
             }
         }
 

@@ -269,9 +269,17 @@ namespace _ixlato.UI.Forms
         /// </summary>
         private async Task DisplayImagesAsync(List<string> imageUrls)
         {
-            // Previous results are removed before the new batch is shown; each run replaces rather
-            // than appends.
+            // Previous results are removed, and disposed with their images, before the new batch
+            // is shown; each run replaces rather than appends.
+            var oldPanels = new Control[_imageFlowPanel.Controls.Count];
+            _imageFlowPanel.Controls.CopyTo(oldPanels, 0);
             _imageFlowPanel.Controls.Clear();
+            foreach (var oldPanel in oldPanels)
+            {
+                foreach (Control child in oldPanel.Controls)
+                    (child as PictureBox)?.Image?.Dispose();
+                oldPanel.Dispose();
+            }
 
             foreach (var url in imageUrls)
             {
@@ -420,13 +428,12 @@ namespace _ixlato.UI.Forms
         {
             try
             {
-                var saveDialog = new SaveFileDialog
+                using (var saveDialog = new SaveFileDialog
                 {
                     Filter = "PNG图片|*.png|JPEG图片|*.jpg|所有文件|*.*",
                     DefaultExt = "png",
                     FileName = $"AI_Image_{DateTime.Now:yyyyMMdd_HHmmss}.png"
-                };
-
+                })
                 if (saveDialog.ShowDialog(this) == DialogResult.OK)
                 {
                     using (var client = new HttpClient())

@@ -317,9 +317,9 @@ namespace _ixlato.UI.Forms
             // 保存分类列表
             DiyModeManager.SaveCategoriesToDiy(updatedCategories);
 
-            // The new list is returned through e.Result and is only assigned to _categories on the
-            // UI thread in RunWorkerCompleted.
-            e.Result = updatedCategories; // 返回更新后的分类列表
+            // The deleted category is returned through e.Result; RunWorkerCompleted removes it from
+            // _categories on the UI thread, keeping categories added or edited meanwhile.
+            e.Result = data.Category; // 返回已删除的分类
             _deleteWorker.ReportProgress(100, "删除完成");
         }
 
@@ -353,11 +353,12 @@ namespace _ixlato.UI.Forms
             }
             else
             {
-                // 更新分类列表
-                var updatedCategories = e.Result as List<ThirdPartyCategory>;
-                if (updatedCategories != null)
+                // 更新分类列表：从当前列表中去掉已删除的分类再保存，删除期间的修改不丢失
+                var deletedCategory = e.Result as ThirdPartyCategory;
+                if (deletedCategory != null)
                 {
-                    _categories = updatedCategories;
+                    _categories.RemoveAll(c => c.Id == deletedCategory.Id);
+                    DiyModeManager.SaveCategoriesToDiy(_categories);
                 }
                 RefreshCategoryList();
                 _selectedCategory = null;

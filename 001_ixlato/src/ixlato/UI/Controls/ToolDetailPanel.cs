@@ -28,6 +28,8 @@ namespace _ixlato.UI.Controls
         private PictureBox _iconPictureBox;
         private Panel _infoPanel;
         private Panel _actionPanel;
+        private readonly Image _defaultIcon = SystemIcons.Application.ToBitmap(); // 没有图标时共用的默认图标
+        private ContextMenuStrip _favoriteMenu; // 收藏菜单，下次打开前释放
 
         /// <summary>
         /// 工具执行事件
@@ -217,7 +219,7 @@ namespace _ixlato.UI.Controls
             {
                 // Falls back to the generic application icon so the picture box is never blank for
                 // a tool that has no icon of its own.
-                _iconPictureBox.Image = SystemIcons.Application.ToBitmap();
+                _iconPictureBox.Image = _defaultIcon;
             }
             
             // 更新标题和描述
@@ -359,7 +361,7 @@ namespace _ixlato.UI.Controls
             }
             else
             {
-                _iconPictureBox.Image = SystemIcons.Application.ToBitmap();
+                _iconPictureBox.Image = _defaultIcon;
             }
             
             // 更新标题
@@ -661,7 +663,8 @@ namespace _ixlato.UI.Controls
             if (_currentTool == null) return;
 
             // 显示收藏夹选择菜单
-            ContextMenuStrip menu = new ContextMenuStrip();
+            _favoriteMenu?.Dispose();
+            ContextMenuStrip menu = _favoriteMenu = new ContextMenuStrip();
             var favoriteManager = FavoriteCollectionManager.Instance;
             
             // 添加现有收藏夹
