@@ -157,17 +157,17 @@ namespace _calmetia.Updater
                     string errorMessage = $"更新失败：\n\n{ex.Message}";
                     
                     // 如果是网络错误，提供重试建议
-                    if (ex is System.Net.WebException webEx)
+                    if (ex is WebException webEx)
                     {
-                        if (webEx.Status == System.Net.WebExceptionStatus.Timeout)
+                        if (webEx.Status == WebExceptionStatus.Timeout)
                         {
                             errorMessage += "\n\n建议：请检查网络连接或稍后重试";
                         }
-                        else if (webEx.Status == System.Net.WebExceptionStatus.ConnectFailure)
+                        else if (webEx.Status == WebExceptionStatus.ConnectFailure)
                         {
                             errorMessage += "\n\n建议：请检查网络连接和防火墙设置";
                         }
-                        else if (webEx.Status == System.Net.WebExceptionStatus.NameResolutionFailure)
+                        else if (webEx.Status == WebExceptionStatus.NameResolutionFailure)
                         {
                             errorMessage += "\n\n建议：请检查DNS设置或网络连接";
                         }
