@@ -113,8 +113,7 @@ namespace _ixlato.Utils
             ulong fraction = ((ulong)ntpData[44] << 24) | ((ulong)ntpData[45] << 16) | ((ulong)ntpData[46] << 8) | ntpData[47];
             // The fraction is in units of 1/2^32 second; for example, a fraction of 0x80000000
             // adds 500 ms.
-            double milliseconds = seconds * 1e3 + (fraction * 1e3) / 0x100000000L;
-            return milliseconds;
+            return seconds * 1e3 + (fraction * 1e3) / 0x100000000L;
         }
     }
 

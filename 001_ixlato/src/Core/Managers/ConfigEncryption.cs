@@ -21,10 +21,9 @@ namespace _ixlato.Core.Managers
         /// </summary>
         private static byte[] GetKeyBytes(string password)
         {
-            using (var sha256 = System.Security.Cryptography.SHA256.Create())
+            using (var sha256 = SHA256.Create())
             {
-                var keyBytes = sha256.ComputeHash(Encoding.UTF8.GetBytes(password));
-                return keyBytes;
+                return sha256.ComputeHash(Encoding.UTF8.GetBytes(password));
             }
         }
         
@@ -110,7 +109,7 @@ namespace _ixlato.Core.Managers
             try
             {
                 var encryptedText = Encrypt(plainText);
-                File.WriteAllText(filePath, encryptedText, System.Text.Encoding.UTF8);
+                File.WriteAllText(filePath, encryptedText, Encoding.UTF8);
             }
             catch (Exception ex)
             {
@@ -131,7 +130,7 @@ namespace _ixlato.Core.Managers
                     return null;
                 }
                 
-                var encryptedText = File.ReadAllText(filePath, System.Text.Encoding.UTF8);
+                var encryptedText = File.ReadAllText(filePath, Encoding.UTF8);
                 return Decrypt(encryptedText);
             }
             catch (Exception ex)
@@ -151,7 +150,7 @@ namespace _ixlato.Core.Managers
                 if (!File.Exists(filePath))
                     return false;
                 
-                var content = File.ReadAllText(filePath, System.Text.Encoding.UTF8);
+                var content = File.ReadAllText(filePath, Encoding.UTF8);
                 
                 // 尝试解密，如果能解密成功，说明是加密文件
                 Decrypt(content);

@@ -63,8 +63,7 @@ namespace _ixlato.Tools.UtilityTools
                         if (iconHandle != IntPtr.Zero)
                         {
                             // 从句柄创建图标
-                            Icon extractedIcon = IconHelper.FromExtractedHandle(iconHandle);
-                            return extractedIcon;
+                            return IconHelper.FromExtractedHandle(iconHandle);
                         }
                     }
                 }
