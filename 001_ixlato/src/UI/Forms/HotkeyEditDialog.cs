@@ -137,13 +137,13 @@ namespace _ixlato.UI.Forms
             {
                 Location = new Point(90, 18),
                 Size = new Size(350, 23),
-                Text = "请输入快捷键绑定的名称"
+                Text = NamePlaceholder
             };
             
             // 添加水印效果
             _nameTextBox.Enter += (s, e) =>
             {
-                if (_nameTextBox.Text == "请输入快捷键绑定的名称")
+                if (_nameTextBox.Text == NamePlaceholder)
                 {
                     _nameTextBox.Text = "";
                     _nameTextBox.ForeColor = SystemColors.WindowText;
@@ -156,7 +156,7 @@ namespace _ixlato.UI.Forms
                 // when the field loses focus.
                 if (string.IsNullOrEmpty(_nameTextBox.Text) || _nameTextBox.Text.Trim() == "")
                 {
-                    _nameTextBox.Text = "请输入快捷键绑定的名称";
+                    _nameTextBox.Text = NamePlaceholder;
                     _nameTextBox.ForeColor = SystemColors.GrayText;
                 }
             };
@@ -793,9 +793,9 @@ namespace _ixlato.UI.Forms
                 (int)Keys.Down => "Down",
                 (int)Keys.Insert => "Insert",
                 (int)Keys.Delete => "Delete",
-                91 => "Win", // VK_LWIN
-                92 => "Win", // VK_RWIN
-                93 => "Menu",
+                (int)Keys.LWin => "Win",
+                (int)Keys.RWin => "Win",
+                (int)Keys.Apps => "Menu",
                 (int)Keys.F1 => "F1",
                 (int)Keys.F2 => "F2",
                 (int)Keys.F3 => "F3",
@@ -808,9 +808,9 @@ namespace _ixlato.UI.Forms
                 (int)Keys.F10 => "F10",
                 (int)Keys.F11 => "F11",
                 (int)Keys.F12 => "F12",
-                _ => keyCode >= 65 && keyCode <= 90 ? ((char)keyCode).ToString() : // A-Z
-                     keyCode >= 48 && keyCode <= 57 ? ((char)keyCode).ToString() : // 0-9
-                     keyCode >= 96 && keyCode <= 105 ? $"Num{keyCode - 96}" : // Numpad 0-9
+                _ => keyCode >= (int)Keys.A && keyCode <= (int)Keys.Z ? ((char)keyCode).ToString() :
+                     keyCode >= (int)Keys.D0 && keyCode <= (int)Keys.D9 ? ((char)keyCode).ToString() :
+                     keyCode >= (int)Keys.NumPad0 && keyCode <= (int)Keys.NumPad9 ? $"Num{keyCode - (int)Keys.NumPad0}" :
                      $"Key{keyCode:X2}"
             };
         }
