@@ -47,7 +47,7 @@ namespace _ixlato.Utils
                         uptime.NextValue();
                         // The counter reports seconds, so 90061 seconds becomes 1 day, 1 hour, 1
                         // minute and 1 second.
-                        return System.TimeSpan.FromSeconds(uptime.NextValue());
+                        return TimeSpan.FromSeconds(uptime.NextValue());
                     }
                 }
                 catch

@@ -334,7 +334,7 @@ namespace _ixlato.Core.Initializers
                         {
                             // Invoke is synchronous, so the background loader waits here until the
                             // UI thread has finished reloading the tree.
-                            mainForm.Invoke(new System.Action(() => 
+                            mainForm.Invoke(new Action(() => 
                             {
                                 // 重新加载分类树
                                 treeView.LoadCategories();

@@ -34,7 +34,7 @@ namespace _ixlato.Core.Managers
                     return new List<ThirdPartyCategory>();
                 }
 
-                var json = File.ReadAllText(AppPaths.DiyCategoriesFile, System.Text.Encoding.UTF8);
+                var json = File.ReadAllText(AppPaths.DiyCategoriesFile, Encoding.UTF8);
                 if (string.IsNullOrWhiteSpace(json))
                 {
                     return new List<ThirdPartyCategory>();
@@ -119,7 +119,7 @@ namespace _ixlato.Core.Managers
                     return new List<ThirdPartySoftware>();
                 }
 
-                var json = File.ReadAllText(filePath, System.Text.Encoding.UTF8);
+                var json = File.ReadAllText(filePath, Encoding.UTF8);
                 if (string.IsNullOrWhiteSpace(json))
                 {
                     return new List<ThirdPartySoftware>();

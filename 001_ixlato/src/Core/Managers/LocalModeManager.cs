@@ -112,8 +112,8 @@ namespace _ixlato.Core.Managers
                                 try
                                 {
                                     // 先检查软件是否已经安装
-                                    var installPath = EnsureInsideDirectory(_ixlato.Core.Configuration.AppPaths.ToolsDirectory,
-                                        Path.Combine(_ixlato.Core.Configuration.AppPaths.ToolsDirectory, software.Id));
+                                    var installPath = EnsureInsideDirectory(AppPaths.ToolsDirectory,
+                                        Path.Combine(AppPaths.ToolsDirectory, software.Id));
                                     
                                     // 如果软件已经安装，则跳过下载
                                     if (Directory.Exists(installPath))

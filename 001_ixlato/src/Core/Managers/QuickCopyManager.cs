@@ -590,7 +590,7 @@ namespace _ixlato.Core.Managers
         {
             try
             {
-                using (var ms = new System.IO.MemoryStream())
+                using (var ms = new MemoryStream())
                 {
                     // Saved as PNG, so the Base64 text always decodes to PNG bytes.
                     image.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
@@ -615,7 +615,7 @@ namespace _ixlato.Core.Managers
             try
             {
                 byte[] imageBytes = Convert.FromBase64String(base64String);
-                using (var ms = new System.IO.MemoryStream(imageBytes))
+                using (var ms = new MemoryStream(imageBytes))
                 {
                     var image = System.Drawing.Image.FromStream(ms);
                     // 创建图片副本，避免流关闭后图片不可用

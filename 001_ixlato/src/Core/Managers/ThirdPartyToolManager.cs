@@ -683,7 +683,7 @@ namespace _ixlato.Core.Managers
                         toolManager.UninstallSoftware(softwareId);
 
                         // 下载并安装新版本
-                        var installProgress = new System.Progress<int>(percent =>
+                        var installProgress = new Progress<int>(percent =>
                         {
                         });
 

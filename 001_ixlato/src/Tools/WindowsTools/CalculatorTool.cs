@@ -19,8 +19,8 @@ namespace _ixlato.Tools.WindowsTools
         protected override ToolExecutionResult ExecuteInternal()
         {
             return ProcessHelper.StartWindowsTool("calc.exe", "")
-                ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开计算器")
-                : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开计算器");
+                ? ToolExecutionResult.CreateSuccess("已成功打开计算器")
+                : ToolExecutionResult.CreateFailure("无法打开计算器");
         }
     }
 }

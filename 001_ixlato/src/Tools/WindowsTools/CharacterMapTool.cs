@@ -19,8 +19,8 @@ namespace _ixlato.Tools.WindowsTools
         protected override ToolExecutionResult ExecuteInternal()
         {
             return ProcessHelper.StartWindowsTool("charmap.exe", "")
-                ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开字符映射表")
-                : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开字符映射表");
+                ? ToolExecutionResult.CreateSuccess("已成功打开字符映射表")
+                : ToolExecutionResult.CreateFailure("无法打开字符映射表");
         }
     }
 }

@@ -19,8 +19,8 @@ namespace _ixlato.Tools.WindowsTools
         protected override ToolExecutionResult ExecuteInternal()
         {
             return ProcessHelper.SafeStartProcess("ms-settings:", "clipboard", noWindow: false)
-                ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开剪贴板设置")
-                : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开剪贴板设置");
+                ? ToolExecutionResult.CreateSuccess("已成功打开剪贴板设置")
+                : ToolExecutionResult.CreateFailure("无法打开剪贴板设置");
         }
     }
 }

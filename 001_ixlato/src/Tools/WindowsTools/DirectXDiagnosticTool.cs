@@ -17,8 +17,8 @@ namespace _ixlato.Tools.WindowsTools
             // Starts dxdiag with no arguments. The launcher's true or false result picks a fixed
             // success or failure message; no exception is attached.
             return ProcessHelper.StartWindowsTool("dxdiag.exe", "")
-                ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开DirectX诊断工具")
-                : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开DirectX诊断工具");
+                ? ToolExecutionResult.CreateSuccess("已成功打开DirectX诊断工具")
+                : ToolExecutionResult.CreateFailure("无法打开DirectX诊断工具");
         }
     }
 }

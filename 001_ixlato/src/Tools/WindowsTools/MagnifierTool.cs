@@ -15,8 +15,8 @@ namespace _ixlato.Tools.WindowsTools
         protected override ToolExecutionResult ExecuteInternal()
         {
             return ProcessHelper.StartWindowsTool("magnify.exe", "")
-                ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开放大镜")
-                : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开放大镜");
+                ? ToolExecutionResult.CreateSuccess("已成功打开放大镜")
+                : ToolExecutionResult.CreateFailure("无法打开放大镜");
         }
     }
 }

@@ -19,8 +19,8 @@ namespace _ixlato.Tools.WindowsTools
         protected override ToolExecutionResult ExecuteInternal()
         {
             return ProcessHelper.StartWindowsTool("notepad.exe", "")
-                ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开记事本")
-                : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开记事本");
+                ? ToolExecutionResult.CreateSuccess("已成功打开记事本")
+                : ToolExecutionResult.CreateFailure("无法打开记事本");
         }
     }
 }

@@ -15,8 +15,8 @@ namespace _ixlato.Tools.WindowsTools
         protected override ToolExecutionResult ExecuteInternal()
         {
             return ProcessHelper.StartWindowsTool("osk.exe", "")
-                ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开屏幕键盘")
-                : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开屏幕键盘");
+                ? ToolExecutionResult.CreateSuccess("已成功打开屏幕键盘")
+                : ToolExecutionResult.CreateFailure("无法打开屏幕键盘");
         }
     }
 }

@@ -19,8 +19,8 @@ namespace _ixlato.Tools.WindowsTools
         protected override ToolExecutionResult ExecuteInternal()
         {
             return ProcessHelper.StartWindowsTool("mspaint.exe", "")
-                ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开画图")
-                : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开画图");
+                ? ToolExecutionResult.CreateSuccess("已成功打开画图")
+                : ToolExecutionResult.CreateFailure("无法打开画图");
         }
     }
 }

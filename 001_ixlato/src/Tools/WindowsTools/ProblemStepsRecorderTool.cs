@@ -23,8 +23,8 @@ namespace _ixlato.Tools.WindowsTools
         protected override ToolExecutionResult ExecuteInternal()
         {
             return ProcessHelper.StartWindowsTool("psr.exe", "")
-                ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开问题步骤记录器")
-                : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开问题步骤记录器");
+                ? ToolExecutionResult.CreateSuccess("已成功打开问题步骤记录器")
+                : ToolExecutionResult.CreateFailure("无法打开问题步骤记录器");
         }
     }
 }

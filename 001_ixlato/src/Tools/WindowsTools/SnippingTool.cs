@@ -28,14 +28,14 @@ namespace _ixlato.Tools.WindowsTools
                 // There is no fallback to SnippingTool.exe if the URI fails to launch. The failure
                 // result is returned directly.
                 return ProcessHelper.StartWindowsTool("ms-screenclip:", "")
-                    ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开截图工具")
-                    : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开截图工具");
+                    ? ToolExecutionResult.CreateSuccess("已成功打开截图工具")
+                    : ToolExecutionResult.CreateFailure("无法打开截图工具");
             }
             else
             {
                 return ProcessHelper.StartWindowsTool("SnippingTool.exe", "")
-                    ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开截图工具")
-                    : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开截图工具");
+                    ? ToolExecutionResult.CreateSuccess("已成功打开截图工具")
+                    : ToolExecutionResult.CreateFailure("无法打开截图工具");
             }
         }
     }

@@ -20,8 +20,8 @@ namespace _ixlato.Tools.WindowsTools
         {
             // 使用Windows语音识别设置
             return ProcessHelper.SafeStartProcess("control.exe", "sapi.cpl", noWindow: false)
-                ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开语音识别设置")
-                : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开语音识别设置");
+                ? ToolExecutionResult.CreateSuccess("已成功打开语音识别设置")
+                : ToolExecutionResult.CreateFailure("无法打开语音识别设置");
         }
     }
 }

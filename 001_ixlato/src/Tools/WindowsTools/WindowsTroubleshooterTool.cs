@@ -32,8 +32,8 @@ namespace _ixlato.Tools.WindowsTools
             }
 
             return success
-                ? global::_ixlato.Core.Models.ToolExecutionResult.CreateSuccess("已成功打开Windows故障排除")
-                : global::_ixlato.Core.Models.ToolExecutionResult.CreateFailure("无法打开Windows故障排除");
+                ? ToolExecutionResult.CreateSuccess("已成功打开Windows故障排除")
+                : ToolExecutionResult.CreateFailure("无法打开Windows故障排除");
         }
     }
 }

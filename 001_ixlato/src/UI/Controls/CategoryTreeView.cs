@@ -521,7 +521,7 @@ namespace _ixlato.UI.Controls
         public string Id => _collection.Id;
         public string Name => _collection.Name;
         public string Description => _collection.Description;
-        public System.Drawing.Image Icon => _collection.Icon;
+        public Image Icon => _collection.Icon;
         public ICategory Parent { get; set; }
         /// <summary>
         /// A new empty list is returned on every access, so subcategories never appear.
@@ -626,7 +626,7 @@ namespace _ixlato.UI.Controls
         public string Id => "favorites-root";
         public string Name => "收藏夹";
         public string Description => "管理您的收藏夹集合，可以创建、编辑和删除收藏夹，方便组织常用工具。";
-        public System.Drawing.Image Icon => null;
+        public Image Icon => null;
         public ICategory Parent { get; set; }
         public IList<ICategory> SubCategories => _subCategories.AsReadOnly();
         public IList<ISystemTool> Tools => _tools.AsReadOnly();

@@ -614,12 +614,12 @@ namespace _ixlato.UI.Forms
         /// <summary>
         /// 提取系统键盘图标
         /// </summary>
-        private System.Drawing.Icon ExtractKeyboardIcon()
+        private Icon ExtractKeyboardIcon()
         {
             try
             {
                 // 尝试从shell32.dll获取键盘图标
-                string shell32Path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.System) + "\\shell32.dll";
+                string shell32Path = Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\shell32.dll";
                 // A zero handle means no icon was found, and the method then returns the
                 // application icon.
                 IntPtr hIcon = ExtractIcon(IntPtr.Zero, shell32Path, 17);
@@ -631,7 +631,7 @@ namespace _ixlato.UI.Forms
             }
             catch { }
             
-            return System.Drawing.SystemIcons.Application;
+            return SystemIcons.Application;
         }
 
         #endregion

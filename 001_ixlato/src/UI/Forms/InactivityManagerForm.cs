@@ -61,7 +61,7 @@ namespace _ixlato.UI.Forms
             UpdateUI();
 
             // 初始化通知管理器
-            _ixlato.Core.Managers.NotificationManager.Initialize();
+            NotificationManager.Initialize();
         }
 
         /// <summary>
@@ -674,7 +674,7 @@ namespace _ixlato.UI.Forms
                 // 关闭通知管理器（后台模式下监控继续，通知也保留）
                 if (!this._backgroundModeCheckBox.Checked)
                 {
-                    _ixlato.Core.Managers.NotificationManager.Dispose();
+                    NotificationManager.Dispose();
                 }
             }
             catch (Exception ex)
@@ -821,7 +821,7 @@ namespace _ixlato.UI.Forms
             try
             {
                 // 尝试从shell32.dll提取警告图标（索引47）
-                string shell32Path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.System) + "\\shell32.dll";
+                string shell32Path = Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\shell32.dll";
                 // ExtractIcon returns a zero handle when the file has no icon at that index. That
                 // case falls through to the system icon.
                 IntPtr hIcon = ExtractIcon(IntPtr.Zero, shell32Path, 47);

@@ -266,7 +266,7 @@ namespace _ixlato.UI.Forms
                 if (e.KeyCode == Keys.LWin || e.KeyCode == Keys.RWin)
                 {
                     // Both Win keys map to one code, so left and right Win are stored alike.
-                    keyCode = 0x5B; // VK_LWIN
+                    keyCode = (int)Keys.LWin;
                 }
                 
                 // 忽略单独的修饰键
@@ -316,11 +316,11 @@ namespace _ixlato.UI.Forms
                 CreateQuickCopyGroup();
                 // DialogResult.OK closes the form. The button carries no DialogResult, so a
                 // refused OK leaves the dialog open with its input.
-                DialogResult = System.Windows.Forms.DialogResult.OK;
+                DialogResult = DialogResult.OK;
             }
             else
             {
-                DialogResult = System.Windows.Forms.DialogResult.None;
+                DialogResult = DialogResult.None;
             }
         }
 

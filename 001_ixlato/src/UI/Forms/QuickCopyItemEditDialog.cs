@@ -403,16 +403,16 @@ namespace _ixlato.UI.Forms {
                 if (e.Shift) modifiers |= 0x0004;   // MOD_SHIFT
                 // The Windows key is not exposed as a KeyEventArgs flag, so a held Win key is read
                 // from the keyboard state.
-                if (e.KeyCode == System.Windows.Forms.Keys.LWin || e.KeyCode == System.Windows.Forms.Keys.RWin) modifiers |= 0x0008; // MOD_WIN
+                if (e.KeyCode == Keys.LWin || e.KeyCode == Keys.RWin) modifiers |= 0x0008; // MOD_WIN
                 modifiers |= GlobalKeyboardHook.GetCurrentModifiers() & 0x0008;
 
                 // 处理按键码
                 int keyCode = (int)e.KeyCode;
                 // 如果是Windows键，统一使用左WIN键码
-                if (e.KeyCode == System.Windows.Forms.Keys.LWin || e.KeyCode == System.Windows.Forms.Keys.RWin) {
+                if (e.KeyCode == Keys.LWin || e.KeyCode == Keys.RWin) {
                     // Left and right Windows keys are stored as the same code, so either one
                     // records the same shortcut.
-                    keyCode = 0x5B; // VK_LWIN
+                    keyCode = (int)Keys.LWin;
                 }
 
                 // 如果只按了修饰键，继续等待其他按键（不允许只捕获修饰键作为快捷键）
@@ -448,20 +448,20 @@ namespace _ixlato.UI.Forms {
         /// <summary>
         /// 检查是否是修饰键
         /// </summary>
-        private bool IsModifierKey(System.Windows.Forms.Keys keyCode) {
+        private bool IsModifierKey(Keys keyCode) {
             // Both the generic and the left/right virtual-key codes are listed, because KeyDown
             // may report either form.
-            return keyCode == System.Windows.Forms.Keys.ControlKey ||
-                   keyCode == System.Windows.Forms.Keys.LControlKey ||
-                   keyCode == System.Windows.Forms.Keys.RControlKey ||
-                   keyCode == System.Windows.Forms.Keys.Menu ||
-                   keyCode == System.Windows.Forms.Keys.LMenu ||
-                   keyCode == System.Windows.Forms.Keys.RMenu ||
-                   keyCode == System.Windows.Forms.Keys.ShiftKey ||
-                   keyCode == System.Windows.Forms.Keys.LShiftKey ||
-                   keyCode == System.Windows.Forms.Keys.RShiftKey ||
-                   keyCode == System.Windows.Forms.Keys.LWin ||
-                   keyCode == System.Windows.Forms.Keys.RWin;
+            return keyCode == Keys.ControlKey ||
+                   keyCode == Keys.LControlKey ||
+                   keyCode == Keys.RControlKey ||
+                   keyCode == Keys.Menu ||
+                   keyCode == Keys.LMenu ||
+                   keyCode == Keys.RMenu ||
+                   keyCode == Keys.ShiftKey ||
+                   keyCode == Keys.LShiftKey ||
+                   keyCode == Keys.RShiftKey ||
+                   keyCode == Keys.LWin ||
+                   keyCode == Keys.RWin;
         }
 
         /// <summary>
@@ -480,7 +480,7 @@ namespace _ixlato.UI.Forms {
                 CreateQuickCopyItem();
                 // This is set only after QuickCopyItem has been filled in, so a caller that sees
                 // OK can read the result.
-                DialogResult = System.Windows.Forms.DialogResult.OK;
+                DialogResult = DialogResult.OK;
             }
         }
 

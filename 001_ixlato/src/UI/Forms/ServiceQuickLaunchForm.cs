@@ -147,7 +147,7 @@ namespace _ixlato.UI.Forms
             _searchTextBox.TextChanged += SearchTextBox_TextChanged;
             _searchTextBox.Enter += SearchTextBox_Enter;
             _searchTextBox.Leave += SearchTextBox_Leave;
-            _searchTextBox.ForeColor = System.Drawing.SystemColors.GrayText;
+            _searchTextBox.ForeColor = SystemColors.GrayText;
             _searchTextBox.Text = "输入服务名称或描述进行搜索...";
 
             // 清除搜索按钮
@@ -244,7 +244,7 @@ namespace _ixlato.UI.Forms
             _statusPanel.Size = new Size(760, 25);
             _statusPanel.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             _statusPanel.BorderStyle = BorderStyle.FixedSingle;
-            _statusPanel.BackColor = System.Drawing.SystemColors.Control;
+            _statusPanel.BackColor = SystemColors.Control;
 
             // 创建状态标签
             _statusLabel = new Label();
@@ -627,10 +627,10 @@ namespace _ixlato.UI.Forms
         {
             // Focusing the box clears the placeholder only, so text the user typed earlier stays
             // in place.
-            if (_searchTextBox.ForeColor == System.Drawing.SystemColors.GrayText)
+            if (_searchTextBox.ForeColor == SystemColors.GrayText)
             {
                 _searchTextBox.Text = "";
-                _searchTextBox.ForeColor = System.Drawing.SystemColors.WindowText;
+                _searchTextBox.ForeColor = SystemColors.WindowText;
             }
         }
 
@@ -640,7 +640,7 @@ namespace _ixlato.UI.Forms
             // which also stops further filtering.
             if (string.IsNullOrWhiteSpace(_searchTextBox.Text))
             {
-                _searchTextBox.ForeColor = System.Drawing.SystemColors.GrayText;
+                _searchTextBox.ForeColor = SystemColors.GrayText;
                 _searchTextBox.Text = "输入服务名称或描述进行搜索...";
             }
         }
@@ -650,7 +650,7 @@ namespace _ixlato.UI.Forms
             // The placeholder is told apart from typed text only by its GrayText colour. Any code
             // that sets the placeholder text must set the colour first, or this handler will
             // filter on the placeholder string.
-            if (_searchTextBox.ForeColor == System.Drawing.SystemColors.GrayText)
+            if (_searchTextBox.ForeColor == SystemColors.GrayText)
                 return;
 
             FilterServices(_searchTextBox.Text);
@@ -660,7 +660,7 @@ namespace _ixlato.UI.Forms
         {
             // The colour is set before the text so that TextChanged ignores the placeholder
             // assignment.
-            _searchTextBox.ForeColor = System.Drawing.SystemColors.GrayText;
+            _searchTextBox.ForeColor = SystemColors.GrayText;
             _searchTextBox.Text = "输入服务名称或描述进行搜索...";
             // The full list is redisplayed here directly, because the TextChanged filter is
             // suppressed while the placeholder is showing.
@@ -672,7 +672,7 @@ namespace _ixlato.UI.Forms
         {
             // A refresh replaces _allServices with the full list, so the search box is reset to
             // match what will be displayed.
-            _searchTextBox.ForeColor = System.Drawing.SystemColors.GrayText;
+            _searchTextBox.ForeColor = SystemColors.GrayText;
             _searchTextBox.Text = "输入服务名称或描述进行搜索...";
             
             _refreshButton.Enabled = false;

@@ -1282,7 +1282,7 @@ namespace _ixlato.UI.Forms
         {
             try
             {
-                bool result = _ixlato.Core.Managers.DesktopShortcutManager.CreateDesktopShortcut();
+                bool result = DesktopShortcutManager.CreateDesktopShortcut();
                 if (result)
                 {
                     MessageBox.Show("桌面快捷方式创建成功！", "成功", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -1311,7 +1311,7 @@ namespace _ixlato.UI.Forms
                 var result = MessageBox.Show("确定要删除桌面快捷方式吗？", "确认删除", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 if (result == DialogResult.Yes)
                 {
-                    bool deleteResult = _ixlato.Core.Managers.DesktopShortcutManager.DeleteDesktopShortcut();
+                    bool deleteResult = DesktopShortcutManager.DeleteDesktopShortcut();
                     if (deleteResult)
                     {
                         MessageBox.Show("桌面快捷方式删除成功！", "成功", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -1338,8 +1338,8 @@ namespace _ixlato.UI.Forms
             {
                 // Both queries run before any branch, so an exception from either lands in the
                 // catch block, which disables both buttons.
-                bool exists = _ixlato.Core.Managers.DesktopShortcutManager.DesktopShortcutExists();
-                bool shouldCreate = _ixlato.Core.Managers.DesktopShortcutManager.ShouldCreateDesktopShortcut();
+                bool exists = DesktopShortcutManager.DesktopShortcutExists();
+                bool shouldCreate = DesktopShortcutManager.ShouldCreateDesktopShortcut();
 
                 // An existing file wins over the "should create" flag. Only when the file is
                 // missing does the flag pick between the two create-enabled messages.
