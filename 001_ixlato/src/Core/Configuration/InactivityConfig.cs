@@ -302,7 +302,7 @@ namespace _ixlato.Core.Configuration
                     // The fallback 3 is cast to the enum without a range check; an undefined
                     // number read from the file gets through here and is only caught by
                     // ValidateConfiguration.
-                    ActionType = (InactivityActionExecutor.InactivityActionType)GetIntValue(settingsNode, KEY_ACTION_TYPE, 3);
+                    ActionType = (InactivityActionExecutor.InactivityActionType)GetIntValue(settingsNode, KEY_ACTION_TYPE, (int)InactivityActionExecutor.InactivityActionType.LockScreen);
                     ForceAction = GetBoolValue(settingsNode, KEY_FORCE_ACTION, false);
                     CheckIntervalSeconds = GetIntValue(settingsNode, KEY_CHECK_INTERVAL_SECONDS, 5);
                     ShowNotification = GetBoolValue(settingsNode, KEY_SHOW_NOTIFICATION, true);
