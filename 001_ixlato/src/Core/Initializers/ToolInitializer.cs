@@ -127,7 +127,7 @@ namespace _ixlato.Core.Initializers
                     "https://config.example/cloud/yuan/fenlei.txt");
                 
                 // 步骤2：根据模式加载分类配置
-                List<Core.Models.ThirdPartyCategory> categories;
+                List<ThirdPartyCategory> categories;
                 
                 if (mode == "Diy")
                 {
@@ -230,7 +230,7 @@ namespace _ixlato.Core.Initializers
                             software.CategoryId = categoryInfo.Id;
 
                             // 创建第三方工具
-                            var tool = new Tools.UtilityTools.ThirdPartyTool(software);
+                            var tool = new ThirdPartyTool(software);
                             subCategory.AddTool(tool);
                         }
                     }

@@ -490,7 +490,7 @@ namespace _ixlato.Core.Managers
         {
             try
             {
-                return Configuration.AppConfig.Instance.GetBool("AppSettings", "QuickCopyBackgroundMode", false);
+                return AppConfig.Instance.GetBool("AppSettings", "QuickCopyBackgroundMode", false);
             }
             catch
             {

@@ -199,7 +199,7 @@ namespace _ixlato.Core.Managers
                 }
 
                 // DIY模式：从统一的DIY目录读取
-                string diyDir = Configuration.AppPaths.DiyDirectory;
+                string diyDir = AppPaths.DiyDirectory;
 
                 // 构建完整路径
                 string executablePath = null;

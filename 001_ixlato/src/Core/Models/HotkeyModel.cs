@@ -91,7 +91,7 @@ namespace _ixlato.Core.Models
         {
             get
             {
-                return Utils.HotkeyDisplayHelper.GetKeyDisplayText(TriggerKeyCode, Modifiers);
+                return HotkeyDisplayHelper.GetKeyDisplayText(TriggerKeyCode, Modifiers);
             }
         }
 
@@ -111,7 +111,7 @@ namespace _ixlato.Core.Models
                 }
                 else // 热键绑定
                 {
-                    return Utils.HotkeyDisplayHelper.GetKeyDisplayText(TargetKeyCode, TargetModifiers);
+                    return HotkeyDisplayHelper.GetKeyDisplayText(TargetKeyCode, TargetModifiers);
                 }
             }
         }
@@ -219,7 +219,7 @@ namespace _ixlato.Core.Models
         {
             get
             {
-                return Utils.HotkeyDisplayHelper.GetKeyDisplayText(CopyKeyCode, CopyModifiers);
+                return HotkeyDisplayHelper.GetKeyDisplayText(CopyKeyCode, CopyModifiers);
             }
         }
 
@@ -231,7 +231,7 @@ namespace _ixlato.Core.Models
         {
             get
             {
-                return Utils.HotkeyDisplayHelper.GetKeyDisplayText(PasteKeyCode, PasteModifiers);
+                return HotkeyDisplayHelper.GetKeyDisplayText(PasteKeyCode, PasteModifiers);
             }
         }
     }
@@ -308,7 +308,7 @@ namespace _ixlato.Core.Models
         {
             get
             {
-                return Utils.HotkeyDisplayHelper.GetKeyDisplayText(PasteKeyCode, PasteModifiers);
+                return HotkeyDisplayHelper.GetKeyDisplayText(PasteKeyCode, PasteModifiers);
             }
         }
     }

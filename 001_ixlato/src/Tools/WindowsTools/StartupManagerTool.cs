@@ -37,13 +37,13 @@ namespace _ixlato.Tools.WindowsTools
 
                 Process.Start(startInfo);
 
-                return Core.Models.ToolExecutionResult.CreateSuccess("已打开Windows设置中的启动项管理页面");
+                return ToolExecutionResult.CreateSuccess("已打开Windows设置中的启动项管理页面");
             }
             catch (Exception ex)
             {
                 // Keeps the exception's message in the text and passes the exception itself, so
                 // callers get both.
-                return Core.Models.ToolExecutionResult.CreateFailure($"打开启动项管理页面失败: {ex.Message}", ex);
+                return ToolExecutionResult.CreateFailure($"打开启动项管理页面失败: {ex.Message}", ex);
             }
         }
     }
