@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using _ixlato.Core.Configuration;
 using _ixlato.Core.Models;
 
 namespace _ixlato.Core.Managers
@@ -57,7 +58,7 @@ namespace _ixlato.Core.Managers
             // The file lives under the application directory, e.g.
             // BaseDirectory\Data\HotkeyBindings.xml, so that directory must be writable for saves
             // to persist.
-            _dataFilePath = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data"), "HotkeyBindings.xml");
+            _dataFilePath = AppPaths.HotkeyBindingsFile;
             
             // 订阅钩子事件
             _keyboardHook.KeyPressed += OnKeyPressed;

@@ -405,7 +405,7 @@ namespace _ixlato.Core.Managers
                 try
                 {
                     // 先模拟Ctrl+C
-                    _keyboardHook.SimulateKeyPress(67, 2);
+                    _keyboardHook.SimulateKeyPress((int)System.Windows.Forms.Keys.C, 2);
                     
                     // 等待剪贴板更新
                     Thread.Sleep(150);
@@ -524,9 +524,9 @@ namespace _ixlato.Core.Managers
                 // 短暂延迟确保剪贴板更新
                 Thread.Sleep(100);
                 
-                // Sends Ctrl+V (key code 86, modifier value 2) to the foreground window after the
+                // Sends Ctrl+V (modifier value 2 is Ctrl) to the foreground window after the
                 // clipboard holds the snippet text.
-                _keyboardHook.SimulateKeyPress(86, 2);
+                _keyboardHook.SimulateKeyPress((int)System.Windows.Forms.Keys.V, 2);
                 
                 // 步骤3: 等待目标应用读取剪贴板
                 Thread.Sleep(150);

@@ -328,10 +328,9 @@ namespace _ixlato.Core.Managers
                 System.Threading.Thread.Sleep(1000);
 
                 // 再启动服务
-                ServiceOperationResult startResult = StartService(serviceName);
                 // A restart of a service that was already stopped just starts it, because
                 // StopService returns success for Stopped.
-                return startResult;
+                return StartService(serviceName);
             }
             catch (Exception ex)
             {
