@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using _ixlato.Core.Interfaces;
 using _ixlato.Core.Managers;
-using _ixlato.UI.Controls;
 
 namespace _ixlato.UI.Controls
 {

@@ -6,7 +6,6 @@ using System.Xml;
 using _ixlato.Core.Configuration;
 using _ixlato.Core.Models;
 using _ixlato.Core.Managers;
-using _ixlato.UI.Forms;
 using _ixlato.Utils;
 
 namespace _ixlato.UI.Forms
