@@ -4,8 +4,8 @@
 #   stubs/start.sh updater URL EXE 名称   启动更新程序 Updater.exe
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
-dotnet build "$ROOT/001_ixlato" -nologo -v q
-APP="$ROOT/001_ixlato/bin/Debug/net48"
+dotnet build "$ROOT/ixlato" -nologo -v q
+APP="$ROOT/ixlato/bin/Debug/net48"
 export STUB_UPDATE_FILE="${STUB_UPDATE_FILE:-$APP/ixlato.exe}"
 export IXLATO_STATE="${IXLATO_STATE:-$ROOT/build/state}"
 . "$ROOT/stubs/env.sh"
