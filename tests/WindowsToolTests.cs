@@ -223,33 +223,43 @@ namespace ixlato.Tests
         [Fact]
         public void ServicesQuickLaunchListsFiltersStopsAndStartsAService()
         {
-            var form = new DialogDriver<ServiceQuickLaunchForm>(() => new ServiceQuickLaunchForm());
-            var list = form.Field<ListView>("_servicesListView");
+            // 像详情面板的“快速启动”按钮一样，经服务工具的 ShowExtensions 打开窗口
+            var parent = UiThread.Run(() => { var f = new Form(); f.Show(); return f; });
+            UiThread.Post(() => new ServicesManagementTool().ShowExtensions(parent));
+            ServiceQuickLaunchForm window = null;
+            ListView list = null;
             string State(string name) => File.ReadAllLines(Environment.GetEnvironmentVariable("WINSTUB_SERVICES")).First(l => l.StartsWith(name + "\t")).Split('\t')[3];
             void Select(string serviceName) => UiThread.Run(() => list.Items.Cast<ListViewItem>().First(i => i.Text == serviceName).Selected = true);
+            void Click(string button) => UiThread.Post(PrivateField.Get<Button>(window, button).PerformClick);
             try
             {
+                Assert.True(StubEnvironment.WaitFor(() => (window = UiThread.Run(() => Application.OpenForms.OfType<ServiceQuickLaunchForm>().FirstOrDefault(f => f.Visible))) != null, 10000));
+                list = PrivateField.Get<ListView>(window, "_servicesListView");
                 StubEnvironment.WaitFor(() => UiThread.Run(() => list.Items.Count) == 10, 10000);
                 Assert.Equal(10, UiThread.Run(() => list.Items.Count));
-                UiThread.Run(() => form.Field<TextBox>("_searchTextBox").Text = "Windows");
+                UiThread.Run(() => PrivateField.Get<TextBox>(window, "_searchTextBox").Text = "Windows");
                 Assert.True(StubEnvironment.WaitFor(() => UiThread.Run(() => list.Items.Count) == 4, 5000));
 
                 Select("W32Time");
-                form.Click("_stopButton");
+                Click("_stopButton");
                 Assert.True(DialogDriver<Form>.AnswerWindow("确认", DialogResult.Yes));
                 Assert.True(DialogDriver<Form>.CloseWindow("成功"));
                 Assert.Equal("Stopped", State("W32Time"));
 
                 Select("W32Time");
                 // 关闭消息框之后程序才刷新所选服务、启用启动按钮
-                Assert.True(StubEnvironment.WaitFor(() => UiThread.Run(() => form.Field<Button>("_startButton").Enabled), 5000));
-                form.Click("_startButton");
+                Assert.True(StubEnvironment.WaitFor(() => UiThread.Run(() => PrivateField.Get<Button>(window, "_startButton").Enabled), 5000));
+                Click("_startButton");
                 Assert.True(DialogDriver<Form>.CloseWindow("成功"));
                 Assert.Equal("Running", State("W32Time"));
             }
             finally
             {
-                form.Close();
+                UiThread.Run(() =>
+                {
+                    if (window != null && !window.IsDisposed) window.Close();
+                    parent.Close();
+                });
             }
         }
     }

@@ -242,12 +242,10 @@ namespace _ixlato.Tools.WindowsTools
         {
             try
             {
-                using (var serviceLauncher = new _ixlato.UI.Forms.ServiceQuickLaunchForm())
-                {
-                    // Modal to parentForm, so control returns only after the quick-start window
-                    // closes.
-                    serviceLauncher.ShowDialog(parentForm);
-                }
+                var serviceLauncher = new _ixlato.UI.Forms.ServiceQuickLaunchForm();
+                // Modal to parentForm, so control returns only after the quick-start window
+                // closes.
+                serviceLauncher.ShowDialog(parentForm);
             }
             catch (Exception ex)
             {
